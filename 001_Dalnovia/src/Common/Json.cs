@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Dalnovia.Common
+{
+    /// <summary>
+    /// Json
+    /// </summary>
+    public class Json
+    {
+        /// <summary>
+        /// Get Text
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        public static string GetText(JToken obj)
+        {
+            return obj == null ? "" : obj.ToString();
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Dalnovia.Common;
+using Dalnovia.Widget;
+using Xamarin.Essentials;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using System.Net.Http;
+
+
+
+
+namespace Dalnovia.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+	public class FlightNotice : ContentPage
+	{
+		public FlightNotice()
+		{
+            // The login check runs before any content is loaded.
+            Login.CheckLogin();
+            this.BackgroundColor = Color.FromHex("#F2F2F2");
+            this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.flightbg.png", null);
+            Title = "机票预订须知";
+            var baseUrl = ApiConfig.DalnoviaApiUrl;
+            // The notice file sits at the server root, not under the API path, so "api/" is
+            // stripped from the base URL; a base URL without "api/" is used unchanged.
+            var rest = Http.Get(baseUrl.Replace("api/", "") + "Notice.json");
+            // The cast assumes the response body is a JSON object; an array or other value makes
+            // it throw, so the page is never built.
+            JObject result = (JObject)JsonConvert.DeserializeObject(rest.ToString());
+
+
+            var stack = new StackLayout { BackgroundColor = Color.FromHex("#FFFFFF") };
+
+            stack.Children.Add(new StackLayout { Children = {
+                    new Label { Text = "机票预订须知", FontSize = 18, HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold},
+                    new Label { Text = Json.GetText(result["flight"]), FontSize = 14, HorizontalOptions = LayoutOptions.FillAndExpand, LineHeight = 1.5, TextColor = Color.FromHex("#777777") }
+                }});
+
+            var frame = new Frame { HasShadow = false, CornerRadius = 2, Margin = new Thickness(3, 3, 3, 3), Padding = new Thickness(5, 5, 5, 5), Content = stack };
+            Content = new ScrollView { Content = frame };
+        }
+	}
+}
