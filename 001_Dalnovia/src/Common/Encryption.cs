@@ -6,14 +6,14 @@ namespace Dalnovia.Common
     /// <summary>
     /// Encryption
     /// </summary>
-    public class Encryption
+    public static class Encryption
     {
         /// <summary>
         /// MD5
         /// </summary>
         /// <param name="NewChar"></param>
         /// <returns></returns>
-        public static string MD5(string NewChar)
+        public static string MD5(this string NewChar)
         {
             using (MD5 md5 = new MD5CryptoServiceProvider())
             {

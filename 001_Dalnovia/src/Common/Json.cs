@@ -6,14 +6,14 @@ namespace Dalnovia.Common
     /// <summary>
     /// Json
     /// </summary>
-    public class Json
+    public static class Json
     {
         /// <summary>
         /// Get Text
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static string GetText(JToken obj)
+        public static string GetText(this JToken obj)
         {
             return obj == null ? "" : obj.ToString();
         }

@@ -5,7 +5,7 @@ namespace Dalnovia.Common
     /// <summary>
     /// Numberic
     /// </summary>
-    public class Numberic
+    public static class Numberic
     {
         /// <summary>
         /// Is Numberic
@@ -33,7 +33,7 @@ namespace Dalnovia.Common
         /// <param name="myNumber"></param>
         /// <param name="myDefault"></param>
         /// <returns></returns>
-        public static int ConvertToInt32(string myNumber, int myDefault)
+        public static int ConvertToInt32(this string myNumber, int myDefault)
         {
             try
             {
@@ -69,7 +69,7 @@ namespace Dalnovia.Common
         /// <param name="Price"></param>
         /// <param name="AddPrice"></param>
         /// <returns></returns>
-        public static string AddPrice(string Price, string AddPrice, string isXS)
+        public static string AddPrice(this string Price, string AddPrice, string isXS)
         {
             var NewPrice = Price;
             if (!String.IsNullOrEmpty(AddPrice))

@@ -4,8 +4,6 @@ using Xamarin.Essentials;
 using Newtonsoft.Json;
 using Acr.UserDialogs;
 
-using Dalnovia.Tools;
-using Dalnovia.Model;
 using Dalnovia.Common;
 
 namespace Dalnovia.Pages

@@ -4,8 +4,6 @@ using Xamarin.Essentials;
 using Newtonsoft.Json;
 using Acr.UserDialogs;
 
-using Dalnovia.Tools;
-using Dalnovia.Model;
 using Dalnovia.Common;
 
 namespace Dalnovia.Pages
@@ -17,7 +15,7 @@ namespace Dalnovia.Pages
         {
             // Runs before any page setup, so a logged-out user is handled before the title or
             // background are applied.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             this.Title = "租车";
             BackgroundColor = Color.FromHex("#F2F2F2");
             // The resource name must match the embedded file's assembly path exactly, or no image

@@ -1,7 +1,5 @@
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Model;
-using Dalnovia.Tools;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,7 +12,7 @@ namespace Dalnovia.Pages
         public CarOrderList()
         {
             // Checks login first; the page then only sets its grey background and has no content.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             BackgroundColor = Color.FromHex("#F2F2F2");
         }
     }

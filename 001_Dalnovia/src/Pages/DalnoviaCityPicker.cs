@@ -31,7 +31,7 @@ namespace Dalnovia.Pages
             JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString.ToString());
             // The whole city list for the chosen country is loaded here, synchronously, while the
             // page is being built.
-            string CityString = Flight.GetCityList(Json.GetText(RequestJson["Request"]["Country"]));
+            string CityString = Common.Flight.GetCityList(Json.GetText(RequestJson["Request"]["Country"]));
             JObject CityJson = (JObject)JsonConvert.DeserializeObject(CityString.ToString());            
             string City = Json.GetText(RequestJson["Request"]["Key"]);
             // An empty Key means the hot-city view. Any other key is uppercased so it compares
@@ -123,8 +123,8 @@ namespace Dalnovia.Pages
                             {
                                 BackgroundColor = Color.White,
                                 HorizontalOptions = LayoutOptions.Fill,
-                                Text = "  " + Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper()),
-                                ClassId = Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper())
+                                Text = "  " + Common.Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper()),
+                                ClassId = Common.Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper())
                             };
 
                             Frame CityFrame = new Frame
@@ -402,8 +402,8 @@ namespace Dalnovia.Pages
                     {
                         BackgroundColor = Color.White,
                         HorizontalOptions = LayoutOptions.Fill,
-                        Text = "  " + Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper()),
-                        ClassId = Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper())
+                        Text = "  " + Common.Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper()),
+                        ClassId = Common.Flight.ConvertCity(Json.GetText(CityResult["name"]), Json.GetText(RequestJson["Request"]["Page"]).ToUpper())
                     };
 
                     Frame CityFrame = new Frame

@@ -21,7 +21,7 @@ namespace Dalnovia.Pages
         {
             // The login check runs before any request is built, because the user preferences read
             // below are expected to hold the client codes.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
 
             this.Title = "员工编辑";
             this.BackgroundColor = Color.FromHex("#F2F2F2");

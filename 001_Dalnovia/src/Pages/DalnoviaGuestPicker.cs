@@ -7,7 +7,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Collections.Generic;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 
 namespace Dalnovia.Pages
 {
@@ -21,7 +21,7 @@ namespace Dalnovia.Pages
         public DalnoviaGuestPicker(string RequestString)
         {
             // Runs before any request so the stored ClientCode values it relies on are in place.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
 
             string GuestVal = null;
             string GuestList = "";

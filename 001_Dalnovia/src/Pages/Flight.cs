@@ -13,7 +13,7 @@ namespace Dalnovia.Pages
         public Flight()
         {
              // The sign-in check runs before any layout is built.
-             Login.CheckLogin();
+             Common.Login.CheckLogin();
             Title = "机票";
             this.BackgroundColor = Color.FromHex("#F2F2F2");          
              this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.flightbg.png");

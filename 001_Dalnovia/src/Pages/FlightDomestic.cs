@@ -6,7 +6,7 @@ using Acr.UserDialogs;
 using Dalnovia.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 
 namespace Dalnovia.Pages
 {
@@ -23,8 +23,8 @@ namespace Dalnovia.Pages
 
             // City and airline lists are loaded once here and reused by every flight row and
             // booking button to turn codes into names.
-            string CityData = Flight.GetCityList("0");
-            string AirLineData = Flight.GetAirLineList("");
+            string CityData = Common.Flight.GetCityList("0");
+            string AirLineData = Common.Flight.GetAirLineList("");
 
             string ApiUrl = ApiConfig.ApiUrl + "flight/";
 
@@ -156,7 +156,7 @@ namespace Dalnovia.Pages
                         DepartureNameLabel = new Label
                         {
                             HorizontalOptions = LayoutOptions.Fill,
-                            Text = Flight.GetCityName(Json.GetText(Item["departureairport"]), CityData),
+                            Text = Common.Flight.GetCityName(Json.GetText(Item["departureairport"]), CityData),
                             VerticalTextAlignment = TextAlignment.Center,
                             FontSize = 12,
                             TextColor = Color.FromHex("#999999")
@@ -165,7 +165,7 @@ namespace Dalnovia.Pages
                         ArrivalNameLabel = new Label
                         {
                             HorizontalOptions = LayoutOptions.Fill,
-                            Text = Flight.GetCityName(Json.GetText(Item["arrivalairport"]), CityData),
+                            Text = Common.Flight.GetCityName(Json.GetText(Item["arrivalairport"]), CityData),
                             VerticalTextAlignment = TextAlignment.Center,
                             FontSize = 12,
                             TextColor = Color.FromHex("#999999")
@@ -261,14 +261,14 @@ namespace Dalnovia.Pages
                                     .Append("\"type\":1,")
                                         .Append("\"trips\":[{")
                                             .Append("\"date\":\"" + Json.GetText(RequestJson["StartDate"]) + "\",")
-                                            .Append("\"airline\":\"" + Flight.GetAirLineName(Json.GetText(Item["flightno"]).Substring(0, 2), AirLineData) + "\",")
+                                            .Append("\"airline\":\"" + Common.Flight.GetAirLineName(Json.GetText(Item["flightno"]).Substring(0, 2), AirLineData) + "\",")
                                             .Append("\"airlinecode\":\"" + Json.GetText(Item["flightno"]).Substring(0, 2) + "\",")
                                             .Append("\"flightno\":\"" + Json.GetText(Item["flightno"]) + "\",")
                                             .Append("\"departureairportcode\":\"" + Json.GetText(Item["departureairport"]) + "\",")
-                                            .Append("\"departureairportname\":\"" + Flight.GetCityName(Json.GetText(Item["departureairport"]), CityData) + "\",")
+                                            .Append("\"departureairportname\":\"" + Common.Flight.GetCityName(Json.GetText(Item["departureairport"]), CityData) + "\",")
                                             .Append("\"departuretime\":\"" + Json.GetText(Item["departuretime"]) + "\",")
                                             .Append("\"arrivalairportcode\":\"" + Json.GetText(Item["arrivalairport"]) + "\",")
-                                            .Append("\"arrivalairportname\":\"" + Flight.GetCityName(Json.GetText(Item["arrivalairport"]), CityData) + "\",")
+                                            .Append("\"arrivalairportname\":\"" + Common.Flight.GetCityName(Json.GetText(Item["arrivalairport"]), CityData) + "\",")
                                             .Append("\"arrivaltime\":\"" + Json.GetText(Item["arrivaltime"]) + "\"")
                                         .Append("}],")
                                         .Append("\"prices\":[{")

@@ -52,7 +52,7 @@ namespace Dalnovia.Pages
 
 
             sign = sign.ToLower();
-            var POSTRequest = "flightsearch?RequestJson={\"Channel\":\"" + Initialization.UserPreferences.Get("ClientCode") + "\",\"Sign\":\"" + sign + "\",\"Flight\":" + Segment + "}";
+            var POSTRequest = "flightsearch?RequestJson={\"Channel\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientCode") + "\",\"Sign\":\"" + sign + "\",\"Flight\":" + Segment + "}";
 
             var GetResult = Common.Http.Get(url + POSTRequest);
 
@@ -67,10 +67,10 @@ namespace Dalnovia.Pages
             else
             {
                 StringBuilder Api = new StringBuilder();
-                Api.Append("={").Append("\"Channel\":\"" + Initialization.UserPreferences.Get("ClientCode") + "\",")
+                Api.Append("={").Append("\"Channel\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientCode") + "\",")
                 .Append("\"Password\":\"" + Common.ApiConfig.FlightPassword + "\",")
                 .Append("\"Condition\":{")
-                .Append("\"ClientCode\":\"" + Initialization.UserPreferences.Get("ClientClientCode") + "\"")
+                .Append("\"ClientCode\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientClientCode") + "\"")
                 .Append("}")
                 .Append("}");
                 string GetClient = Common.Http.Post(Common.ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", Api.ToString());

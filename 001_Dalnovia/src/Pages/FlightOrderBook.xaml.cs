@@ -1,6 +1,6 @@
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -26,7 +26,7 @@ namespace Dalnovia.Pages
         public FlightOrderBook(string RequestString)
         {
             // The login check runs before any layout is built or any request is parsed.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             this.BackgroundColor = Color.FromHex("#F2F2F2");
             this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.flightbg.png");
             this.Title = "机票订单";

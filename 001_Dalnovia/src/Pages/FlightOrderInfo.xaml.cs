@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -23,7 +23,7 @@ namespace Dalnovia.Pages
             {
                 // The login check runs before any request, so the channel code read from
                 // preferences below belongs to a checked session.
-                Login.CheckLogin();
+                Common.Login.CheckLogin();
 
                 this.BackgroundColor = Color.FromHex("#F2F2F2");
 

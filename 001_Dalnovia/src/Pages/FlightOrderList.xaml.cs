@@ -15,7 +15,7 @@ namespace Dalnovia.Pages
     {
         public FlightOrderList(string RequestString)
         {
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
 
             JObject Request = (JObject)JsonConvert.DeserializeObject(RequestString);
             // The page number defaults to 1 when "page" is missing or not a number; the paging
@@ -33,10 +33,10 @@ namespace Dalnovia.Pages
             // The body is built by string concatenation and begins with "=", so a value holding a
             // quote changes the JSON structure.
             RequestBuilder.Append("={")
-                .Append("\"Channel\":\"" + Initialization.UserPreferences.Get("ClientCode") + "\",")
+                .Append("\"Channel\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientCode") + "\",")
                 .Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",")
                 .Append("\"Condition\":{")
-                .Append("\"ClientCode\":\"" + Initialization.UserPreferences.Get("ClientClientCode") + "\"")
+                .Append("\"ClientCode\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientClientCode") + "\"")
                 .Append("}")
                 .Append("}");
             // The first call fetches the company record; its ClientShortName is the filter for the
@@ -46,7 +46,7 @@ namespace Dalnovia.Pages
 
             RequestBuilder.Clear();
             RequestBuilder.Append("={")
-                .Append("\"Channel\":\"" + Initialization.UserPreferences.Get("ClientCode") + "\",")
+                .Append("\"Channel\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientCode") + "\",")
                 .Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",")
                 .Append("\"Condition\":{")
                 .Append("\"PageNumber\":10,")

@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 using Dalnovia.Pages;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -19,7 +19,7 @@ namespace Dalnovia.Pages
     {
         public Home()
         {
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
 
             NavigationPage.SetHasNavigationBar(this, false);
 

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 
 namespace Dalnovia.Pages
 {
@@ -17,7 +17,7 @@ namespace Dalnovia.Pages
 		public HotelDomesticInfo(String RequestString)
 		{
 			// Login.CheckLogin
-			Login.CheckLogin();
+			Common.Login.CheckLogin();
 			String depotapiurl = ApiConfig.ApiUrl + "hotel/";
 			BackgroundColor = Color.FromHex("#F2F2F2");
 			BackgroundImageSource=ImageSource.FromResource("Dalnovia.Resource.hotelbg.png");

@@ -1,6 +1,6 @@
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -15,13 +15,13 @@ namespace Dalnovia.Pages
     {
         public HotelInternational(string RequestString)
         {
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             StackLayout Content = new StackLayout();
             try
             {
                 string ApiUrl = ApiConfig.ApiUrl + "hotel/";
                 BackgroundColor = Color.FromHex("#F2F2F2");
-                BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.hotelbg.png", null);
+                BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.hotelbg.png");
 
                 JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString);
                 Title = RequestJson["HotelCity"].GetText();

@@ -39,7 +39,7 @@ namespace Dalnovia.Pages
             this.BackgroundColor = Color.FromHex("#F2F2F2");
             // The background image is an embedded resource, so the name must match the resource's
             // full manifest name.
-            this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.flightbg.png", null);
+            this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.flightbg.png");
             this.Title = "酒店预订须知";
 
             //预订须知

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 using Dalnovia.Pages;
 namespace Dalnovia.Pages {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
@@ -14,7 +14,7 @@ namespace Dalnovia.Pages {
 		public HotelOrderInfo (string RequestString) {
 			// The login check runs first because the request below reads ClientCode and
 			// ContactName from user preferences.
-			Login.CheckLogin();
+			Common.Login.CheckLogin();
 			BackgroundColor = Color.FromHex("#F2F2F2");
 			BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.hotelbg.png");
 			Title = "酒店订单";

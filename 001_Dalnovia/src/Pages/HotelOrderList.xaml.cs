@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -20,7 +20,7 @@ namespace Dalnovia.Pages
         public HotelOrderList(string RequestString)
         {
             /** 验证是否已经登录 **/
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             /** 页面渲染 **/
             StackLayout BaseView = new StackLayout();
             StackLayout bbb = new StackLayout();

@@ -32,7 +32,7 @@ namespace Dalnovia.Pages
             // sits inside a NavigationPage.
             NavigationPage.SetHasNavigationBar(this, false);
             this.Title = "用户登录";
-            this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.loginbg.png", null);
+            this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.loginbg.png");
 
             StackLayout login = new StackLayout { HorizontalOptions = LayoutOptions.Fill };
 

@@ -3,9 +3,7 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 using Dalnovia.Common;
-using Dalnovia.Methods;
 using Acr.UserDialogs;
-using DalnoviaModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -26,7 +24,7 @@ namespace Dalnovia.Pages
         {
             // Runs before any tab page is built; each child page constructor below may also call
             // it, as Order does.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             // Hides the outer navigation bar so only each tab's own NavigationPage shows a bar,
             // avoiding a doubled title bar.
             NavigationPage.SetHasNavigationBar(this, false);

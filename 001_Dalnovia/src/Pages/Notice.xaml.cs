@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Dalnovia.Common;
-using Dalnovia.Widget;
 using Xamarin.Essentials;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -20,9 +19,9 @@ namespace Dalnovia.Pages
 		public FlightNotice()
 		{
             // The login check runs before any content is loaded.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             this.BackgroundColor = Color.FromHex("#F2F2F2");
-            this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.flightbg.png", null);
+            this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.flightbg.png");
             Title = "机票预订须知";
             var baseUrl = ApiConfig.DalnoviaApiUrl;
             // The notice file sits at the server root, not under the API path, so "api/" is

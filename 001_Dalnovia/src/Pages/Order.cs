@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Methods;
-using DalnoviaModel;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
@@ -26,7 +24,7 @@ namespace Dalnovia.Pages
         public Order()
         {
             // Called again here because this page can be built outside Main.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             Title = "订单";
             BackgroundColor = Color.FromHex("#F2F2F2");
             BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.otherbg.png");

@@ -1,6 +1,6 @@
 using Acr.UserDialogs;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Text;
@@ -28,7 +28,7 @@ namespace Dalnovia.Pages
             Button nextButton;
 
             // The login check runs before any request uses the stored client codes.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
 
             StackLayout top = new StackLayout();
             StackLayout mids = new StackLayout();

@@ -221,10 +221,10 @@ namespace Dalnovia.Pages
                 // Every body posted here begins with "=" followed by the JSON text. All three
                 // posts keep that shape.
                 body.Append("={")
-                       .Append("\"Channel\":\"" + JsonText(Initialization.UserPreferences.Get("ClientCode")) + "\",")
+                       .Append("\"Channel\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientCode")) + "\",")
                        .Append("\"Password\":\"" + Common.ApiConfig.DalnoviaPassword + "\",")
                        .Append("\"Condition\":{")
-                       .Append("\"ClientCode\":\"" + JsonText(Initialization.UserPreferences.Get("ClientClientCode")) + "\"")
+                       .Append("\"ClientCode\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientClientCode")) + "\"")
                        .Append("}")
                        .Append("}");
 
@@ -239,11 +239,11 @@ namespace Dalnovia.Pages
 
                 body.Clear();
                 body.Append("={")
-                      .Append("\"Channel\":\"" + JsonText(Initialization.UserPreferences.Get("ClientCode")) + "\",")
+                      .Append("\"Channel\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientCode")) + "\",")
                       .Append("\"Password\":\"" + Common.ApiConfig.DalnoviaPassword + "\",")
                       .Append("\"Condition\":{")
-                      .Append("\"ClientCode\":\"" + JsonText(Initialization.UserPreferences.Get("ClientClientCode")) + "\",")
-                      .Append("\"ContactName\":\"" + JsonText(Initialization.UserPreferences.Get("ContactName")) + "\"")
+                      .Append("\"ClientCode\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientClientCode")) + "\",")
+                      .Append("\"ContactName\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ContactName")) + "\"")
                       .Append("}")
                       .Append("}");
                 ResultJson = Common.Http.Post(_apiurl + "Client/ContactInfo", body.ToString());
@@ -252,7 +252,7 @@ namespace Dalnovia.Pages
                 StringBuilder RequestOrderJson = new StringBuilder();
                 RequestOrderJson
                     .Append("={")
-                    .Append("\"Channel\":\"" + JsonText(Initialization.UserPreferences.Get("ClientCode")) + "\",")
+                    .Append("\"Channel\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientCode")) + "\",")
                     .Append("\"Password\":\"" + Common.ApiConfig.DalnoviaPassword + "\",")
                     .Append("\"OrderInfo\":{")
                     .Append("\"Source\":\"自动录入\", ")

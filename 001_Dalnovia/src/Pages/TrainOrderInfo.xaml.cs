@@ -5,7 +5,7 @@ using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Dalnovia.Common;
-using Dalnovia.Initialization;
+using static Dalnovia.Initialization;
 
 namespace Dalnovia.Pages
 {
@@ -18,7 +18,7 @@ namespace Dalnovia.Pages
         /// </summary>
         public TrainOrderInfo(string RequestString)
         {
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
 			BackgroundColor = Color.FromHex("#F2F2F2");
 			BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.trainbg.png");
 			Title = "火车票订单";

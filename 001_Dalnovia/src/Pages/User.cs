@@ -43,7 +43,7 @@ namespace Dalnovia.Pages
             grid.Children.Add(GridStack, 0, 0);
             // The name is read once while the page is built, so a later change to the stored name
             // is not shown until the page is built again.
-            grid.Children.Add(new Label { Margin = new Thickness(0, 15, 0, 0), FontSize = 16, FontAttributes = FontAttributes.Bold, Text = Initialization.UserPreferences.Get("ContactName") }, 1, 0);
+            grid.Children.Add(new Label { Margin = new Thickness(0, 15, 0, 0), FontSize = 16, FontAttributes = FontAttributes.Bold, Text = Dalnovia.Initialization.UserPreferences.Get("ContactName") }, 1, 0);
 
             TopStack.Children.Add(grid);
 
@@ -141,17 +141,17 @@ namespace Dalnovia.Pages
             // per-user key must be added to this list or it will survive into the next login.
             clickButton.Clicked += (s, e) =>
             {
-                Initialization.UserPreferences.Delete("ClientCode");
-                Initialization.UserPreferences.Delete("ClientClientCode");
-                Initialization.UserPreferences.Delete("ClientTmsCode");
-                Initialization.UserPreferences.Delete("ClientName");
-                Initialization.UserPreferences.Delete("ClientShortName");
-                Initialization.UserPreferences.Delete("ContactCode");
-                Initialization.UserPreferences.Delete("ContactName");
-                Initialization.UserPreferences.Delete("ContactUser");
+                Dalnovia.Initialization.UserPreferences.Delete("ClientCode");
+                Dalnovia.Initialization.UserPreferences.Delete("ClientClientCode");
+                Dalnovia.Initialization.UserPreferences.Delete("ClientTmsCode");
+                Dalnovia.Initialization.UserPreferences.Delete("ClientName");
+                Dalnovia.Initialization.UserPreferences.Delete("ClientShortName");
+                Dalnovia.Initialization.UserPreferences.Delete("ContactCode");
+                Dalnovia.Initialization.UserPreferences.Delete("ContactName");
+                Dalnovia.Initialization.UserPreferences.Delete("ContactUser");
                 // Replacing MainPage with a fresh NavigationPage drops the whole current
                 // navigation stack, so Back cannot return to pages from the logged-out session.
-                App.Current.MainPage = new NavigationPage(new Login());
+                Application.Current.MainPage = new NavigationPage(new Login());
             };
             Stack.Children.Add(clickButton);
             Content = new ScrollView

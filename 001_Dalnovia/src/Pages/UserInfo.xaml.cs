@@ -14,10 +14,10 @@ namespace Dalnovia.Pages
         public UserInfo()
         {
             // The login check runs before any preference values are read for the request.
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             Title = "个人信息";
             BackgroundColor = Color.FromHex("#F2F2F2");
-            BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.otherbg.png", null);
+            BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.otherbg.png");
             string ApiUrl = ApiConfig.DalnoviaApiUrl;
             string ResultJson = "";
             StringBuilder ParJson = new StringBuilder();
@@ -29,11 +29,11 @@ namespace Dalnovia.Pages
                 // preference, while Condition.ClientCode comes from ClientClientCode.
                 ParJson.Append("=")
                 .Append("{")
-                .Append("\"Channel\":\"" + JsonText(Initialization.UserPreferences.Get("ClientCode")) + "\",")
+                .Append("\"Channel\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientCode")) + "\",")
                 .Append("\"Password\":\"" + JsonText(ApiConfig.DalnoviaPassword) + "\",")
                 .Append("\"Condition\":{")
-                .Append("\"ClientCode\":\"" + JsonText(Initialization.UserPreferences.Get("ClientClientCode")) + "\",")
-                .Append("\"ContactCode\":\"" + JsonText(Initialization.UserPreferences.Get("ContactCode")) + "\"")
+                .Append("\"ClientCode\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientClientCode")) + "\",")
+                .Append("\"ContactCode\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ContactCode")) + "\"")
                 .Append("}")
                 .Append("}");
                 // The request is posted synchronously inside the constructor, so the page is not
@@ -353,12 +353,12 @@ namespace Dalnovia.Pages
                     // and ContactAddtime is set to the current time.
                     ParJson.Append("=")
                     .Append("{")
-                    .Append("\"Channel\":\"" + JsonText(Initialization.UserPreferences.Get("ClientCode")) + "\",")
+                    .Append("\"Channel\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ClientCode")) + "\",")
                     .Append("\"Password\":\"" + JsonText(ApiConfig.DalnoviaPassword) + "\",")
                     .Append("\"ContactInfo\":{")
-                    .Append("\"StaffName\":\"" + JsonText(Initialization.UserPreferences.Get("ContactName")) + "\",")
+                    .Append("\"StaffName\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ContactName")) + "\",")
                     .Append("\"ClientCode\":\"" + JsonText(Json.GetText(Contact["result"]["ClientCode"])) + "\",")
-                    .Append("\"ContactCode\":\"" + JsonText(Initialization.UserPreferences.Get("ContactCode")) + "\",")
+                    .Append("\"ContactCode\":\"" + JsonText(Dalnovia.Initialization.UserPreferences.Get("ContactCode")) + "\",")
                     .Append("\"ContactName\":\"" + JsonText(((DalnoviaEntry)((StackLayout)((Grid)main.Children[0]).Children[1]).Children[0]).Text) + "\",")
                     .Append("\"ContactNamePinyin\":\"" + JsonText(Json.GetText(Contact["result"]["ContactNamePinyin"])) + "\",")
                     .Append("\"ContactTel\":\"" + JsonText(Json.GetText(Contact["result"]["ContactTel"])) + "\",")

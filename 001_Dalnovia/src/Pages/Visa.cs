@@ -10,7 +10,7 @@ namespace Dalnovia.Pages
     {
         public Visa()
         {
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             this.Title = "签证";
             this.BackgroundColor = Color.FromHex("#F2F2F2");
             this.BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.visabg.png");

@@ -9,7 +9,7 @@ namespace Dalnovia.Pages
     {
         public VisaOrderList()
         {
-            Login.CheckLogin();
+            Common.Login.CheckLogin();
             this.BackgroundColor = Color.FromHex("#F2F2F2");
         }
     }
