@@ -76,9 +76,10 @@ namespace DalnoviaApi
             Orders(orderType).Cast<JObject>().FirstOrDefault(o => Text(o["OrderCode"]) == orderCode);
 
         /// <summary>
-        /// The contact of the client company whose name is given.
+        /// The contact of the client company whose name (or passport name) is given.
         /// </summary>
-        public JObject ContactByName(string name) => Items("contacts").FirstOrDefault(c => Text(c["ContactName"]) == name);
+        public JObject ContactByName(string name) => name == "" ? null :
+            Items("contacts").FirstOrDefault(c => Text(c["ContactName"]) == name || Text(c["ContactPassportPinyin"]) == name);
 
         /// <summary>
         /// The approvers a traveller's trips need: the client's approvers when the traveller's record asks

@@ -75,16 +75,15 @@ namespace Dalnovia.Pages
                 .Append("}");
                 string GetClient = Common.Http.Post(Common.ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", Api.ToString());
                 JObject Client = (JObject)JsonConvert.DeserializeObject(GetClient.ToString());
-                int TripCount = 0;
 
                 StringBuilder Order = new StringBuilder();
-                StringBuilder OrderTrip = new StringBuilder();
                 StringBuilder OrderPrice = new StringBuilder();
                 foreach (JObject flightitem in jo["result"]["items"])
                 {
                     foreach (JObject FlightDetail in flightitem["flights"])
                     {
-                        OrderTrip.Clear();
+                        StringBuilder OrderTrip = new StringBuilder();
+                        int TripCount = 0;
                         OrderTrip.Append("{")
                             .Append("\"type\":2,")
                             .Append("\"trips\":[");
@@ -216,7 +215,6 @@ namespace Dalnovia.Pages
                             TripRow++;
 
 
-                            TripCount = 0;
                             foreach (JObject trip in flight["details"])
                             {
                                 TripCount++;
@@ -344,9 +342,9 @@ namespace Dalnovia.Pages
                             };
                             ok.Clicked += async (s, e) =>
                             {
-
+                                OrderPrice.Clear();
                                 OrderPrice.Append("\"prices\":[");
-                                for (int i = 0; i <= TripCount; i++)
+                                for (int i = 0; i < TripCount - 1; i++)
                                 {
                                     OrderPrice.Append("{\"price\":\"0\",")
                                         .Append("\"settleprice\":\"0\",")

@@ -490,7 +490,7 @@ namespace Dalnovia.Pages
                     };
 
                     // Pass and Reject call the same audit method. Pass sends AuditStatus "1" and
-                    // Reject sends "0".
+                    // Reject sends "9".
                     PassButton.Clicked += async (s, e) => {
 
                         bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
@@ -525,7 +525,7 @@ namespace Dalnovia.Pages
 
                     RejectButton.Clicked += async (s, e) => {
 
-                        bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"0\"}");
+                        bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"9\"}");
 
                         await DisplayAlert("提示", "操作成功", "确认");
 

@@ -145,9 +145,9 @@ namespace Dalnovia.Pages {
 				AuditLayout.Children.Add(AuditButton,1,0);
 				Button RefuseButton = new Button {HorizontalOptions=LayoutOptions.Fill,Text="拒绝",HeightRequest=25,FontSize=12,Margin= new Thickness(0,0,5,0),Padding= new Thickness(0,0,0,0),BackgroundColor=Color.FromHex("#CC3333"),TextColor=Color.FromHex("#FFFFFF")};
 				RefuseButton.Clicked += async (s, e) => {
-					// Rejecting calls the same audit call as approving, with AuditStatus "0"
+					// Rejecting calls the same audit call as approving, with AuditStatus "9"
 					// instead of "1".
-					var Status = Dalnovia.Common.Order.OrderAudit(@"{""OrderType"":""hotel"",""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @""",""AuditStatus"":""0""}");
+					var Status = Dalnovia.Common.Order.OrderAudit(@"{""OrderType"":""hotel"",""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @""",""AuditStatus"":""9""}");
 					await DisplayAlert("提示", "操作成功", "确认");
 					await Navigation.PushAsync(new HotelOrderInfo(@"{""Request"":{""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @"""}}"));
 					Navigation.RemovePage(this);

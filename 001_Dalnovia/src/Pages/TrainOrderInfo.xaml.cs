@@ -239,7 +239,7 @@ namespace Dalnovia.Pages
                 };
                 OrderGrid1Grid1Button1.Clicked += async (s, e) =>
                 {
-                    // Approve and reject call the same method; AuditStatus "1" approves and "0"
+                    // Approve and reject call the same method; AuditStatus "1" approves and "9"
                     // rejects.
                     bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
                     await DisplayAlert("提示", "操作成功", "确认");
@@ -261,7 +261,7 @@ namespace Dalnovia.Pages
                 };
                 OrderGrid1Grid1Button2.Clicked += async (s, e) =>
                 {
-                    bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"0\"}");
+                    bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"9\"}");
                     await DisplayAlert("提示", "操作成功", "确认");
                     await Navigation.PushAsync(new TrainOrderInfo("{\"Request\":{\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
                     Navigation.RemovePage(this);

@@ -1,0 +1,54 @@
+// Test helper: the program as the README starts it, in-process. The API stand-in on a free loopback
+// port, and the phone stand-in running the real Dalnovia.Initialization with fresh preferences.
+using System;
+using System.IO;
+using DalnoviaApi;
+using DalnoviaHost;
+using Microsoft.AspNetCore.Builder;
+
+namespace Dalnovia.Tests
+{
+    public sealed class TestApp : IDisposable
+    {
+        readonly WebApplication api;
+        readonly string prefsPath = Path.Combine(Path.GetTempPath(), "dalnovia-test-" + Guid.NewGuid().ToString("N") + ".json");
+
+        public Phone Phone { get; private set; }
+        public FilePreferences Preferences { get; }
+
+        public TestApp()
+        {
+            api = Server.Start("http://127.0.0.1:0");
+            Preferences = new FilePreferences(prefsPath);
+            Phone = new Phone(Preferences, api.RootUrl() + "api/", api.RootUrl() + "partner/api/");
+        }
+
+        /// <summary>
+        /// Signs in through the login page as a user does, with the seed company.
+        /// </summary>
+        public TestApp SignIn(string user, string password)
+        {
+            Phone.Type("公司编号", "DALNOVIA");
+            Phone.Type("用户名称", user);
+            Phone.Type("用户密码", password);
+            Phone.Tap("立即登录");
+            return this;
+        }
+
+        /// <summary>
+        /// Quits the app and starts it again on the same preferences file and server, as a phone restarts it.
+        /// </summary>
+        public void Restart()
+        {
+            Phone.Dispose();
+            Phone = new Phone(new FilePreferences(prefsPath), api.RootUrl() + "api/", api.RootUrl() + "partner/api/");
+        }
+
+        public void Dispose()
+        {
+            Phone.Dispose();
+            api.StopAsync().GetAwaiter().GetResult();
+            File.Delete(prefsPath);
+        }
+    }
+}
