@@ -30,8 +30,9 @@ namespace DalnoviaApi
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
-            var app = builder.Build();
             var store = new Store(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            builder.Services.AddSingleton(store);
+            var app = builder.Build();
             var main = new MainApi(store);
             var partner = new PartnerApi(store);
 

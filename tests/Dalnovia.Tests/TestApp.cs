@@ -5,6 +5,7 @@ using System.IO;
 using DalnoviaApi;
 using DalnoviaHost;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Dalnovia.Tests
 {
@@ -15,6 +16,11 @@ namespace Dalnovia.Tests
 
         public Phone Phone { get; private set; }
         public FilePreferences Preferences { get; }
+
+        /// <summary>
+        /// What the server stand-in holds, for what the app itself never shows again.
+        /// </summary>
+        public Store Store => api.Services.GetRequiredService<Store>();
 
         public TestApp()
         {
