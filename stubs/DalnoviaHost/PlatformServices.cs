@@ -67,8 +67,7 @@ namespace DalnoviaHost
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() =>
-            throw new NotSupportedException("the phone stand-in has no isolated storage");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new MemoryStorage();
 
         public void OpenUriAction(Uri uri) => report("Device.OpenUri(" + uri + ")");
 
@@ -104,6 +103,40 @@ namespace DalnoviaHost
             {
                 timer?.Dispose();
                 timer = null;
+            }
+        }
+    }
+
+    /// <summary>The app's isolated storage (UriImageSource keeps its image cache there), held in memory.</summary>
+    sealed class MemoryStorage : IIsolatedStorageFile
+    {
+        readonly System.Collections.Generic.Dictionary<string, byte[]> files = new System.Collections.Generic.Dictionary<string, byte[]>();
+
+        public Task CreateDirectoryAsync(string path) => Task.CompletedTask;
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(true);
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(files.ContainsKey(path));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(DateTimeOffset.Now);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.None);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            if (access == FileAccess.Read)
+                return Task.FromResult<Stream>(new MemoryStream(files.TryGetValue(path, out var bytes) ? bytes : throw new FileNotFoundException(path)));
+            return Task.FromResult<Stream>(new SavedStream(bytes => files[path] = bytes));
+        }
+
+        sealed class SavedStream : MemoryStream
+        {
+            readonly Action<byte[]> save;
+            public SavedStream(Action<byte[]> save) { this.save = save; }
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing) save(ToArray());
+                base.Dispose(disposing);
             }
         }
     }

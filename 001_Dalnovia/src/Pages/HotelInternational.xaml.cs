@@ -169,6 +169,7 @@ namespace Dalnovia.Pages
                                             .Append("\"hotelcity\":\"" + Item["city"].GetText() + "\",")
                                             .Append("\"hoteladdress\":\"" + Item["address_cn"].GetText() + "\",")
                                             .Append("\"roomname\":\"" + Room["name_cn"].GetText() + "\",")
+                                            .Append("\"number\":\"" + RequestJson["RoomNumber"].GetText() + "\",")
                                             .Append("\"startdate\":\"" + RequestJson["StartDate"].GetText() + "\",")
                                             .Append("\"enddate\":\"" + RequestJson["EndDate"].GetText() + "\",")
                                             .Append("\"price\":\"" + RoomPrice.ToString() + "\",")
@@ -254,7 +255,6 @@ namespace Dalnovia.Pages
                     NavigationButton.Children.Add(NextButton, 1, 0);
                     HotelResult.Children.Add(NavigationButton);
 
-                    Content.Children.Add(HotelResult);
                     if (Page <= 1)
                     {
                         PrevButton.IsEnabled = false;
@@ -266,6 +266,7 @@ namespace Dalnovia.Pages
                         NextButton.BackgroundColor = Color.FromHex("#999999");
                     }
                 }
+                Content.Children.Add(HotelResult);
             }
             catch
             {
