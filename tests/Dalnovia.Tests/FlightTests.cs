@@ -8,17 +8,12 @@ using Dalnovia.Pages;
 using DalnoviaHost;
 using Xunit;
 
+using static Dalnovia.Tests.TestApp;
+
 namespace Dalnovia.Tests
 {
     public class FlightTests
     {
-        static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
-
-        // The screen's numbered items: (number, text).
-        static List<(int N, string Text)> Items(Phone p) =>
-            Regex.Matches(p.Screen(), @"^\s*(\d+) [ *] (.*)$", RegexOptions.Multiline)
-                .Select(m => (int.Parse(m.Groups[1].Value), m.Groups[2].Value.Trim())).ToList();
-
         // Taps the n-th (from 0) item showing text.
         static void TapNth(Phone p, string text, int n) => p.Do("tap " + Items(p).Where(i => i.Text.Contains(text)).ElementAt(n).N);
 
@@ -27,14 +22,6 @@ namespace Dalnovia.Tests
         {
             var items = Items(p);
             return items[items.FindIndex(i => i.Text == label) + 1].Text;
-        }
-
-        // Taps a day in the date picker: the day's cell under its month's header.
-        static void PickDate(Phone p, DateTime date)
-        {
-            var items = Items(p);
-            int month = items.FindIndex(i => i.Text == date.ToString("yyyy年MM月"));
-            p.Do("tap " + items.Skip(month).First(i => i.Text == date.ToString("dd")).N);
         }
 
         static Phone OpenFlight(TestApp app)

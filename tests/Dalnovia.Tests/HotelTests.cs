@@ -7,6 +7,8 @@ using Dalnovia.Pages;
 using DalnoviaHost;
 using Xunit;
 
+using static Dalnovia.Tests.TestApp;
+
 namespace Dalnovia.Tests
 {
     public class HotelTests
@@ -18,17 +20,6 @@ namespace Dalnovia.Tests
             .Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
 
         static decimal AveragePrice(Phone p) => decimal.Parse(Regex.Match(p.Screen(), @"日均价:¥([\d.]+)").Groups[1].Value, Invariant);
-
-        static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd", Invariant);
-
-        // On the date picker: the day under its month's heading.
-        static void PickDay(Phone p, DateTime day)
-        {
-            var lines = p.Screen().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
-            int month = lines.FindIndex(l => l.EndsWith(day.ToString("yyyy年MM月", Invariant)));
-            var line = lines.Skip(month).First(l => Regex.IsMatch(l, @"^\s*\d+ \* " + day.ToString("dd", Invariant) + "$"));
-            p.Do("tap " + line.Trim().Split(' ')[0]);
-        }
 
         static void PickCity(Phone p, string tab, string city)
         {
@@ -55,7 +46,7 @@ namespace Dalnovia.Tests
             var p = app.SignIn("wangjg", "wang123").Phone;
             p.Tap("hotel.png");
             p.Tap(Day(2));
-            PickDay(p, DateTime.Today.AddDays(4));
+            PickDate(p, DateTime.Today.AddDays(4));
             p.Pick("房间数", 1);
             p.Tap("酒店查询");
 

@@ -1,7 +1,11 @@
 // Test helper: the program as the README starts it, in-process. The API stand-in on a free loopback
 // port, and the phone stand-in running the real Dalnovia.Initialization with fresh preferences.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using DalnoviaApi;
 using DalnoviaHost;
 using Microsoft.AspNetCore.Builder;
@@ -48,6 +52,25 @@ namespace Dalnovia.Tests
         {
             Phone.Dispose();
             Phone = new Phone(new FilePreferences(prefsPath), api.RootUrl() + "api/", api.RootUrl() + "partner/api/");
+        }
+
+        public static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// The screen's numbered items: (number, text).
+        /// </summary>
+        public static List<(int N, string Text)> Items(Phone p) =>
+            Regex.Matches(p.Screen(), @"^\s*(\d+) [ *] (.*)$", RegexOptions.Multiline)
+                .Select(m => (int.Parse(m.Groups[1].Value), m.Groups[2].Value.Trim())).ToList();
+
+        /// <summary>
+        /// Taps a day in the date picker: the day's cell under its month's heading.
+        /// </summary>
+        public static void PickDate(Phone p, DateTime date)
+        {
+            var items = Items(p);
+            int month = items.FindIndex(i => i.Text == date.ToString("yyyy年MM月", CultureInfo.InvariantCulture));
+            p.Do("tap " + items.Skip(month).First(i => i.Text == date.ToString("dd", CultureInfo.InvariantCulture)).N);
         }
 
         public void Dispose()

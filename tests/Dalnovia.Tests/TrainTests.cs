@@ -9,17 +9,12 @@ using Dalnovia.Pages;
 using DalnoviaHost;
 using Xunit;
 
+using static Dalnovia.Tests.TestApp;
+
 namespace Dalnovia.Tests
 {
     public class TrainTests
     {
-        static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
-
-        // The screen's numbered items: (number, text).
-        static List<(int N, string Text)> Items(Phone p) =>
-            Regex.Matches(p.Screen(), @"^\s*(\d+) [ *] (.*)$", RegexOptions.Multiline)
-                .Select(m => (int.Parse(m.Groups[1].Value), m.Groups[2].Value.Trim())).ToList();
-
         // The first item showing each text in turn, each after the one before (e.g. train, seat, its button).
         static (int N, string Text) Find(Phone p, params string[] texts)
         {
