@@ -23,25 +23,14 @@ namespace Acr.UserDialogs
         public string LoadingTitle { get; private set; }
 
         /// <summary>
-        /// Raised whenever the overlay is shown or hidden.
-        /// </summary>
-        public event EventHandler LoadingChanged;
-
-        /// <summary>
         /// Shows the loading overlay (when show is true) until the returned object is disposed.
         /// </summary>
         public IDisposable Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
         {
             var loading = new LoadingOverlay(this, LoadingTitle);
             if (show)
-                SetTitle(title ?? "");
+                LoadingTitle = title ?? "";
             return loading;
-        }
-
-        void SetTitle(string title)
-        {
-            LoadingTitle = title;
-            LoadingChanged?.Invoke(this, EventArgs.Empty);
         }
 
         class LoadingOverlay : IDisposable
@@ -60,7 +49,7 @@ namespace Acr.UserDialogs
             {
                 if (disposed) return;
                 disposed = true;
-                owner.SetTitle(previousTitle);
+                owner.LoadingTitle = previousTitle;
             }
         }
     }
