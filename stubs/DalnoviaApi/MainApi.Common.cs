@@ -9,6 +9,15 @@ namespace DalnoviaApi
     public partial class MainApi
     {
         /// <summary>
+        /// One order of the given type by Condition.OrderCode, as the info pages read it.
+        /// </summary>
+        JObject OrderInfo(string orderType, JObject body)
+        {
+            var order = store.FindOrder(orderType, Text(body["Condition"]?["OrderCode"]));
+            return order == null ? Fail("订单不存在") : Ok(order.DeepClone());
+        }
+
+        /// <summary>
         /// AuditStatus "1" approves the order (it then waits to be sent), "9" rejects it.
         /// </summary>
         public JObject Common_OrderAuditInsert(JObject body)

@@ -64,21 +64,12 @@ namespace DalnoviaApi
                 (clientName == "" || Text(o["ClientName"]) == clientName || names.Contains(clientName) && names.Contains(Text(o["ClientName"]))) &&
                 (statuses == null || statuses.Contains(OrderState(o))) &&
                 (from == "" && to == "" || ((JArray)o["Trips"]).Any(t =>
-                    (from == "" || string.CompareOrdinal(Text(t["StartDate"]), from) >= 0) && (to == "" || string.CompareOrdinal(Text(t["StartDate"]), to) <= 0))))
-                .Select(o => { var copy = (JObject)o.DeepClone(); copy["Status"] = OrderState(o); return copy; });
+                    (from == "" || string.CompareOrdinal(Text(t["StartDate"]), from) >= 0) && (to == "" || string.CompareOrdinal(Text(t["StartDate"]), to) <= 0))));
             var page = Page(orders, condition);
             return Ok(new JObject { ["Total"] = page.Total, ["TotalPage"] = page.TotalPage, ["Orders"] = page.Items });
         }
 
-        public JObject Flight_OrderInfo(JObject body)
-        {
-            var order = store.FindOrder("flight", Text(body["Condition"]?["OrderCode"]));
-            if (order == null)
-                return Fail("订单不存在");
-            var copy = (JObject)order.DeepClone();
-            copy["Status"] = OrderState(order);
-            return Ok(copy);
-        }
+        public JObject Flight_OrderInfo(JObject body) => OrderInfo("flight", body);
 
         /// <summary>
         /// An order's status number from its life cycle: 0 waiting (approval or sending), 1 booked or

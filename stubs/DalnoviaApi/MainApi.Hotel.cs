@@ -70,12 +70,7 @@ namespace DalnoviaApi
             return Ok(new JObject { ["Total"] = page.Total, ["TotalPage"] = page.TotalPage, ["Orders"] = page.Items });
         }
 
-        public JObject Hotel_OrderInfo(JObject body)
-        {
-            var condition = (JObject)body["Condition"] ?? new JObject();
-            var order = store.FindOrder("hotel", Text(condition["OrderCode"]));
-            return order == null ? Fail("订单不存在") : Ok(order.DeepClone());
-        }
+        public JObject Hotel_OrderInfo(JObject body) => OrderInfo("hotel", body);
 
         // An amount as the pages show it, two decimals.
         static string Money(JToken amount)

@@ -68,11 +68,6 @@ namespace DalnoviaApi
             return Ok(new JObject { ["Total"] = page.Total, ["TotalPage"] = page.TotalPage, ["Orders"] = page.Items });
         }
 
-        public JObject Train_OrderInfo(JObject body)
-        {
-            var condition = (JObject)body["Condition"] ?? new JObject();
-            var order = store.FindOrder("train", Text(condition["OrderCode"]));
-            return order == null ? Fail("订单不存在") : Ok(order.DeepClone());
-        }
+        public JObject Train_OrderInfo(JObject body) => OrderInfo("train", body);
     }
 }
