@@ -4,7 +4,6 @@
 // Client/ContactList pages the company's contacts; Client/ContactUpdate stores a new or changed contact;
 // Common/Cooperation keeps a cooperation request sent from the login page.
 using System;
-using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using static DalnoviaApi.Store;
@@ -85,21 +84,10 @@ namespace DalnoviaApi
             if (Text(contact["ClientCode"]) == "")
                 contact["ClientCode"] = store.Client["ClientClientCode"];
             contact["ContactPinyin"] = contact["ContactNamePinyin"];
-            contact["ContactBirthday"] = Birthday(Text(info["ContactBirthday"]));
             // The app always sends an empty password: that leaves the sign-in password as it is.
             if (Text(info["ContactTmsPass"]) != "")
                 contact["ContactTmsPass"] = Text(info["ContactTmsPass"]);
             return Ok(ContactView(contact));
-        }
-
-        // The app sends the birthday as DateTime.ToString() of the phone's culture (zh-CN "1990/1/15 0:00:00",
-        // en-US "1/15/1990 12:00:00 AM"); it is stored as yyyy-MM-dd.
-        static string Birthday(string text)
-        {
-            foreach (var culture in new[] { CultureInfo.GetCultureInfo("zh-CN"), CultureInfo.GetCultureInfo("en-US"), CultureInfo.InvariantCulture })
-                if (DateTime.TryParse(text, culture, DateTimeStyles.None, out var date))
-                    return date.ToString("yyyy-MM-dd");
-            return text;
         }
 
         public JObject Common_Cooperation(JObject body)

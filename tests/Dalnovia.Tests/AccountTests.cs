@@ -37,6 +37,30 @@ namespace Dalnovia.Tests
         }
 
         [Fact]
+        public void APasswordWithAQuoteAndABackslashSignsIn()
+        {
+            using var app = new TestApp();
+            app.Store.ContactByName("王建国")["ContactTmsPass"] = "wang\"1\\23";
+            app.SignIn("wangjg", "wang\"1\\23");
+
+            Assert.IsType<Home>(app.Phone.Top);
+        }
+
+        [Fact]
+        public void SigningInWithTheServerDownShowsTheErrorAndStaysOnLogin()
+        {
+            using var app = new TestApp();
+            app.StopServer();
+            app.SignIn("wangjg", "wang123");
+
+            Assert.StartsWith("提示\n", app.Phone.Alert);
+            Assert.Contains("127.0.0.1", app.Phone.Alert);   // why: the server could not be reached
+            app.Phone.Answer("确认");
+            Assert.IsType<Login>(app.Phone.Top);
+            Assert.Empty(app.Phone.Crashes);
+        }
+
+        [Fact]
         public void SignOutReturnsToLoginAndClearsTheKeys()
         {
             using var app = new TestApp();

@@ -1,4 +1,8 @@
 // The rules in Dalnovia.Common that the booking and order jobs rest on.
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Dalnovia.Common;
 using Xunit;
 
@@ -36,6 +40,7 @@ namespace Dalnovia.Tests
         {
             Assert.Equal("北京首都", Flight.GetCityName("PEK", Cities));
             Assert.Equal("CAN", Flight.GetCityName("CAN", Cities));
+            Assert.Equal("SH", Flight.GetCityName("SH", Cities));   // only inside "SHA"
             Assert.Equal("SHA", Flight.GetCityCode("上海虹桥", Cities));
             Assert.Equal("广州", Flight.GetCityCode("广州", Cities));
             Assert.Equal("上海", Flight.ConvertCity("上海虹桥", "train"));
@@ -57,6 +62,28 @@ namespace Dalnovia.Tests
             Assert.False(DataTime.IsExistence("12", "12:30"));
             Assert.True(DataTime.IsExistence("18,24", "20:00"));
             Assert.False(DataTime.IsExistence("", "20:00"));
+        }
+
+        [Fact]
+        public async Task PostOverHttpsOpensATls12Handshake()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var hello = new byte[11];
+            var accepted = listener.AcceptTcpClientAsync().ContinueWith(t =>
+            {
+                using (var client = t.Result)
+                {
+                    var stream = client.GetStream();
+                    for (int read = 0, n; read < hello.Length && (n = stream.Read(hello, read, hello.Length - read)) > 0; read += n) { }
+                }
+            });
+            string reply = Http.Post("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/api/Client/ClientInfo", "={}");
+            listener.Stop();
+
+            await accepted.WaitAsync(TimeSpan.FromSeconds(5));   // fails when no connection was made
+            Assert.Equal(new byte[] { 0x16, 0x01, 0x03, 0x03 }, new[] { hello[0], hello[5], hello[9], hello[10] });   // a ClientHello of TLS 1.2 or later
+            Assert.Contains("\"code\"", reply);
         }
     }
 }

@@ -165,6 +165,13 @@ namespace Dalnovia.Tests
             p.Tap("酒店预订须知");
             Assert.IsType<HotelNotice>(p.Top);
             Assert.Contains("1. 入住时间为14:00以后", p.Screen());
+
+            p.Back();
+            app.StopServer();
+            p.Tap("酒店预订须知");
+            Assert.IsType<HotelNotice>(p.Top);
+            Assert.Equal(2, Texts(p).Length);                    // the title and why the text is missing
+            Assert.Empty(p.Crashes);
         }
     }
 }

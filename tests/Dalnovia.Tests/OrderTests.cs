@@ -80,6 +80,37 @@ namespace Dalnovia.Tests
             Assert.Empty(p.Crashes);
         }
 
+        // The order is gone from the server by the time the button is tapped: the page says so and stays.
+        [Theory]
+        [InlineData("机票订单", "¥1560", "flight", "通知出票", "出票通知发送失败")]
+        [InlineData("机票订单", "¥2680", "flight", "通知退票", "退票通知发送失败")]
+        [InlineData("机票订单", "¥4560", "flight", "发送", "订单发送失败")]
+        [InlineData("机票订单", "¥4560", "flight", "取消", "取消通知发送失败！")]
+        [InlineData("机票订单", "¥1340", "flight", "通过", "操作失败")]
+        [InlineData("酒店订单", "¥1848.00", "hotel", "通知预订", "确认预订通知发送失败")]
+        [InlineData("火车票订单", "¥1362.00", "train", "通知出票", "出票通知发送失败")]
+        [InlineData("火车票订单", "¥122.00", "train", "发送", "订单发送失败")]
+        [InlineData("火车票订单", "¥122.00", "train", "取消", "取消通知发送失败！")]
+        [InlineData("火车票订单", "¥558.00", "train", "通过", "操作失败")]
+        [InlineData("火车票订单", "¥558.00", "train", "拒绝", "操作失败")]
+        public void AButtonTheServerRefusesSaysSoAndStays(string list, string total, string type, string button, string alert)
+        {
+            using var app = new TestApp();
+            var p = app.SignIn("wangjg", "wang123").Phone;
+            p.Do("tab 2");
+            p.Tap(list);
+            if (!p.Screen().Contains(total))
+                p.Tap("下一页");
+            p.Tap(total);
+            var page = p.Top;
+            app.Store.Orders(type).Clear();
+            p.Tap(button);
+            Assert.Equal("提示\n" + alert, p.Alert);
+            p.Answer("确认");
+            Assert.Same(page, p.Top);
+            Assert.Empty(p.Crashes);
+        }
+
         [Fact]
         public void ABookingAwaitingApprovalRemindsTheApproverWhoseReminderOpensIt()
         {

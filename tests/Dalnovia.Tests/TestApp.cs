@@ -54,6 +54,11 @@ namespace Dalnovia.Tests
             Phone = new Phone(new FilePreferences(prefsPath), api.RootUrl() + "api/", api.RootUrl() + "partner/api/");
         }
 
+        /// <summary>
+        /// Stops the server stand-in, as when the phone loses its connection.
+        /// </summary>
+        public void StopServer() => api.StopAsync().GetAwaiter().GetResult();
+
         public static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
         /// <summary>

@@ -82,6 +82,60 @@ namespace Dalnovia.Tests
         }
 
         [Fact]
+        public void ASaveTheServerRefusesShowsItsMessageAndStays()
+        {
+            using var app = new TestApp();
+            var p = app.SignIn("wangjg", "wang123").Phone;
+            p.Tap("我的");
+            p.Tap("个人信息");
+            p.Type("姓名", "");
+            p.Tap("保存信息");
+            Assert.Equal("提醒\n请填写姓名", p.Alert);
+            p.Answer("确认");
+            Assert.IsType<UserInfo>(p.Top);
+
+            p.Back();
+            p.Tap("旅客信息");
+            p.Tap("身份证：320102199211110051");
+            p.Type("姓名", "");
+            p.Tap("保存信息");
+            Assert.Equal("提醒\n请填写姓名", p.Alert);
+            p.Answer("确认");
+            Assert.IsType<DalnoviaGuestEditPicker>(p.Top);
+            Assert.Empty(p.Crashes);
+        }
+
+        [Fact]
+        public void AContactGoneFromTheServerOpensEmptyAndItsSaveShowsWhy()
+        {
+            using var app = new TestApp();
+            var p = app.SignIn("wangjg", "wang123").Phone;
+            p.Tap("我的");
+            p.Tap("旅客信息");
+            app.Store.List("contacts").Remove(app.Store.ContactByName("刘洋"));
+            p.Tap("身份证：320102199211110051");
+            Assert.IsType<DalnoviaGuestEditPicker>(p.Top);
+            Assert.DoesNotContain("刘洋", p.Screen());                     // the form's defaults
+            p.Type("姓名", "刘洋");
+            p.Tap("保存信息");
+            Assert.Equal("提醒\n联系人不存在", p.Alert);
+            p.Answer("确认");
+
+            p.Back();
+            p.Back();
+            app.Store.List("contacts").Remove(app.Store.ContactByName("王建国"));
+            p.Tap("个人信息");
+            Assert.IsType<UserInfo>(p.Top);
+            Assert.DoesNotContain("王建国", p.Screen());
+            p.Type("姓名", "王建国");
+            p.Tap("保存信息");
+            Assert.Equal("提醒\n联系人不存在", p.Alert);
+            p.Answer("确认");
+            Assert.IsType<UserInfo>(p.Top);
+            Assert.Empty(p.Crashes);
+        }
+
+        [Fact]
         public void CooperationFormChecksWhatTheChosenWayNeeds()
         {
             using var app = new TestApp();
@@ -127,6 +181,24 @@ namespace Dalnovia.Tests
             string stored = app.Store.List("cooperations").Single()["Msg"].ToString();
             Assert.Contains("公司：达诺维亚测试公司", stored);
             Assert.Contains("电话：021-66668888", stored);
+        }
+
+        [Fact]
+        public void ACooperationRequestWithTheServerDownShowsTheErrorAndStays()
+        {
+            using var app = new TestApp();
+            var p = app.Phone;
+            p.Tap("申请合作");
+            p.Type("数量", "20");
+            p.Type("公司全称", "达诺维亚测试公司");
+            p.Pick("沟通方式", 0);
+            p.Type("您的有效电话号码", "021-66668888");
+            app.StopServer();
+            p.Tap("提交信息");
+            Assert.DoesNotContain("您的申请已被受理", p.Alert);
+            p.Answer("确认");
+            Assert.IsType<Cooperation>(p.Top);
+            Assert.Empty(p.Crashes);
         }
 
         [Fact]

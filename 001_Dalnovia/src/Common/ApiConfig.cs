@@ -9,11 +9,11 @@ namespace Dalnovia.Common
         /// <summary>
         /// Main API Root Address
         /// </summary>
-        public static string DalnoviaApiUrl = "http://api.booking.example/api/";
+        public static string DalnoviaApiUrl = "https://api.booking.example/api/";
         /// <summary>
         /// Third Api Root Address
         /// </summary>
-        public static string ApiUrl = "http://api.booking-partner.example/api/";
+        public static string ApiUrl = "https://api.booking-partner.example/api/";
         /// <summary>
         /// Main API Password
         /// </summary>

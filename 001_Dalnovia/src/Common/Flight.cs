@@ -42,9 +42,9 @@ namespace Dalnovia.Common
         public static string GetCityName(string CityCode, string CityDate)
         {
             string CityName = CityCode;
-            if (CityDate.Contains(CityCode))
+            if (CityDate.Contains("\"" + CityCode + "\""))
             {
-                CityName = Regex.Split(CityDate, "\"" + CityCode + "\"", RegexOptions.IgnoreCase)[1];
+                CityName = Regex.Split(CityDate, "\"" + Regex.Escape(CityCode) + "\"", RegexOptions.IgnoreCase)[1];
                 CityName = Regex.Split(CityName, "\"acronym\"", RegexOptions.IgnoreCase)[0];
                 CityName = Regex.Split(CityName, "\"name\"", RegexOptions.IgnoreCase)[1];
                 CityName = CityName.Replace(":", "");

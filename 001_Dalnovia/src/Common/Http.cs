@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using Newtonsoft.Json;
 namespace Dalnovia.Common
 {
     /// <summary>
@@ -19,10 +20,10 @@ namespace Dalnovia.Common
         {
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 string responseStr = string.Empty;
-                if (Url.StartsWith("http://"))
+                if (Url.StartsWith("http://") || Url.StartsWith("https://"))
                 {
                     byte[] sendData = Encoding.UTF8.GetBytes(ParamData);
                     HttpWebRequest HttpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(Url));
@@ -39,21 +40,23 @@ namespace Dalnovia.Common
                     {
                         HttpWebResponse = (HttpWebResponse)HttpWebRequest.GetResponse();
                     }
-                    catch (WebException example)
+                    catch (WebException example) when (example.Response != null)
                     {
                         HttpWebResponse = (HttpWebResponse)example.Response;
                     }
-                    StreamReader RespReader = new StreamReader(HttpWebResponse.GetResponseStream(), Encoding.UTF8);
-                    responseStr = RespReader.ReadToEnd();
-                    RespReader.Close();
-                    HttpWebResponse.Close();
+                    using (HttpWebResponse)
+                    using (StreamReader RespReader = new StreamReader(HttpWebResponse.GetResponseStream(), Encoding.UTF8))
+                    {
+                        responseStr = RespReader.ReadToEnd();
+                    }
                     return responseStr;
                 }
                 return "";
             }
             catch (Exception ex)
             {
-                return ex.Message;
+                // No answer: a reply of the APIs' shape whose code is neither's success ("0" main, "1" partner).
+                return JsonConvert.SerializeObject(new { code = "-1", message = ex.Message });
             }
         }
 
@@ -64,8 +67,15 @@ namespace Dalnovia.Common
         /// <returns></returns>
         public static string Get(string Url)
         {
-            WebClient client = new WebClient { Encoding = Encoding.UTF8 };
-            return client.DownloadString(Url);
+            try
+            {
+                WebClient client = new WebClient { Encoding = Encoding.UTF8 };
+                return client.DownloadString(Url);
+            }
+            catch (WebException ex)
+            {
+                return JsonConvert.SerializeObject(new { code = "-1", message = ex.Message });
+            }
         }
     }
 }

@@ -19,10 +19,10 @@ namespace Dalnovia.Common
         /// <param name="TmcPass"></param>
         public static string Signin(string TmsCode, string TmcUser, string TmcPass)
         {
-            string postJson = "={\"Condition\":{\"TmsCode\":\"" + TmsCode + "\",\"TmcUser\":\"" + TmcUser + "\",\"TmcPass\":\"" + TmcPass + "\"}}";
+            string postJson = "={\"Condition\":{\"TmsCode\":" + JsonConvert.ToString(TmsCode ?? "") + ",\"TmcUser\":" + JsonConvert.ToString(TmcUser ?? "") + ",\"TmcPass\":" + JsonConvert.ToString(TmcPass ?? "") + "}}";
             string val = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ContactLogin", postJson);
-            JObject obj = (JObject)JsonConvert.DeserializeObject(val);
-            if (obj["code"].ToString() == "0")
+            JObject obj = JsonConvert.DeserializeObject(val) as JObject ?? new JObject();
+            if (obj["code"].GetText() == "0")
             {
                 Initialization.UserPreferences.Set("ClientCode", obj["result"]["ClientCode"].ToString());
                 Initialization.UserPreferences.Set("ClientClientCode", obj["result"]["ClientClientCode"].ToString());

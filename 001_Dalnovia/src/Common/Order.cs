@@ -38,11 +38,10 @@ namespace Dalnovia.Common
                 .Append("}")
                 .Append("}");
 
-            // The response is not read, so true is returned whenever the post completes without
-            // throwing.
-            Http.Post(url + "Common/OrderAuditInsert", strJson.ToString());
+            // True only when the service answers with the success code "0".
+            string resultString = Http.Post(url + "Common/OrderAuditInsert", strJson.ToString());
 
-            return true;
+            return Json.GetText(((JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(resultString))["code"]) == "0";
         }
         #endregion
 
@@ -90,11 +89,10 @@ namespace Dalnovia.Common
                 .Append("}")
                 .Append("}");
 
-            // As with the audit, the notice response is ignored and the method reports true once
-            // the posts finish.
-            Dalnovia.Common.Http.Post(url + "Common/OrderNotice", strJson.ToString());
+            // As with the audit, true only when the notice is answered with the success code "0".
+            string resultString = Dalnovia.Common.Http.Post(url + "Common/OrderNotice", strJson.ToString());
 
-            return true;
+            return Json.GetText(((JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(resultString))["code"]) == "0";
         }
         #endregion
 
@@ -139,9 +137,9 @@ namespace Dalnovia.Common
                 .Append("}")
                 .Append("}");
 
-            Http.Post(url + "Common/OrderNotice", strJson.ToString());
+            string resultString = Http.Post(url + "Common/OrderNotice", strJson.ToString());
 
-            return true;
+            return Json.GetText(((JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(resultString))["code"]) == "0";
         }
         #endregion
 
@@ -184,10 +182,9 @@ namespace Dalnovia.Common
                 .Append("}")
                 .Append("}");
 
-            // The notice result is not inspected.
-            Http.Post(url + "Common/OrderNotice", strJson.ToString());
+            string resultString = Http.Post(url + "Common/OrderNotice", strJson.ToString());
 
-            return true;
+            return Json.GetText(((JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(resultString))["code"]) == "0";
         }
         #endregion
 
@@ -232,10 +229,9 @@ namespace Dalnovia.Common
                 .Append("}")
                 .Append("}");
 
-            // True is returned regardless of what the service answers.
-            Http.Post(url + "Common/OrderNotice", strJson.ToString());
+            string resultString = Http.Post(url + "Common/OrderNotice", strJson.ToString());
 
-            return true;
+            return Json.GetText(((JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(resultString))["code"]) == "0";
         }
         #endregion
 

@@ -572,9 +572,15 @@ namespace Dalnovia.Pages
                             .Append("\"Title\":\"通过月划算APP提交的预约申请\"")
                         .Append("}")
                         .Append("}");
-                    // ResultJson is never read. The confirmation alert and the page pop happen
-                    // whatever the response is.
+                    // A refusal shows the service's message and keeps the page. Otherwise the
+                    // confirmation alert and the page pop follow.
                     var ResultJson = Http.Post(ApiConfig.DalnoviaApiUrl+ "Common/Cooperation", ParJson.ToString());
+                    var Result = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(ResultJson);
+                    if (Json.GetText(Result["code"]) != "0")
+                    {
+                        await DisplayAlert("提醒", Json.GetText(Result["message"]), "确认");
+                        return;
+                    }
                     await DisplayAlert("提醒", errmsg, "确认");
                     // The page is popped only after the user dismisses the confirmation alert.
                     await Navigation.PopAsync(true);

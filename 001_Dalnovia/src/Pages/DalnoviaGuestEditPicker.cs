@@ -63,9 +63,10 @@ namespace Dalnovia.Pages
             // the date picker the same way.
             string Birthday = System.DateTime.Now.ToString("yyyy-MM-dd");
 
-            // Fields are read only when the response object has at least one property. Otherwise
-            // the defaults above stay: empty text, sex 男 and today's date as the birthday.
-            if (Contact.Count > 0)
+            // Fields are read only when the response holds a result object. Otherwise (an empty
+            // object or an error) the defaults above stay: empty text, sex 男 and today's date as
+            // the birthday.
+            if (Contact["result"] is JObject)
             {
                  Name = Json.GetText(Contact["result"]["ContactName"]);
                 Mobile = Json.GetText(Contact["result"]["ContactMobile1"]);
@@ -337,6 +338,7 @@ namespace Dalnovia.Pages
                     // The same builder still holds the lookup request from page construction, so
                     // it must be emptied before the update body is built.
                     ParJson.Clear();
+                    if (!(Contact["result"] is JObject)) Contact["result"] = new JObject();
                     // Only name, mobile, ID card number, passport number and spelling, sex and
                     // birthday come from the controls. Every other contact field is copied from
                     // the loaded Contact, and ContactAddtime is set to the current time.
@@ -375,7 +377,7 @@ namespace Dalnovia.Pages
                     .Append("\"ContactCardType\":" + JsonText(Json.GetText(Contact["result"]["ContactCardType"])) + ",")
                     .Append("\"ContactCardNo\":" + JsonText(Json.GetText(Contact["result"]["ContactCardNo"])) + ",")
                     .Append("\"ContactCardEndDate\":" + JsonText(Json.GetText(Contact["result"]["ContactCardEndDate"])) + ",")
-                    .Append("\"ContactBirthday\":" + JsonText(birthdayEntry.Date.ToString()) + ",")
+                    .Append("\"ContactBirthday\":" + JsonText(birthdayEntry.Date.ToString("yyyy-MM-dd")) + ",")
                     .Append("\"ContactTmsAudit\":" + JsonText(Json.GetText(Contact["result"]["ContactTmsAudit"])) + ",")
                     .Append("\"ContactRemark\":" + JsonText(Json.GetText(Contact["result"]["ContactRemark"])) + ",")
                     .Append("\"ContactAddtime\":\"" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\",")
@@ -391,7 +393,14 @@ namespace Dalnovia.Pages
                     // The update goes to Client/ContactUpdate on the same API base URL as the
                     // lookup.
                     ResultJson = Http.Post(ApiUrl + "Client/ContactUpdate", ParJson.ToString());
-                    // The alert appears once Post returns, and the page then moves on to the list.
+                    // A refusal shows the service's message and keeps the page. Otherwise the
+                    // alert appears once Post returns, and the page then moves on to the list.
+                    JObject Result = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(ResultJson);
+                    if (Json.GetText(Result["code"]) != "0")
+                    {
+                        await DisplayAlert("提醒", Json.GetText(Result["message"]), "确认");
+                        return;
+                    }
                     await DisplayAlert("提醒", "操作成功！", "确认");
 
                     // This opens a fresh traveller list page with page 1 and choice 0 as its JSON

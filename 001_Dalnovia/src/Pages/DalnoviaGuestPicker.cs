@@ -90,7 +90,7 @@ namespace Dalnovia.Pages
             ComB.Append("}");
 
             // The request runs synchronously in the constructor, so the page cannot be built until
-            // the service replies. A reply without result.Contacts throws in the loop below.
+            // the service replies. A reply without result.Contacts lists no one.
             string GetResultString = Http.Post(ApiUrl + "Client/ContactList", ComB.ToString());
             JObject GetResultJson = (JObject)JsonConvert.DeserializeObject(GetResultString.ToString());
 
@@ -106,7 +106,7 @@ namespace Dalnovia.Pages
             StackLayout StackDR = new StackLayout();
 
             //循环出查询到的数据
-            foreach (JToken Contact in GetResultJson["result"]["Contacts"])
+            foreach (JToken Contact in GetResultJson.SelectToken("result.Contacts") ?? new JArray())
             {
                 // A contact with an ID number and a passport number gets two separate cards, each
                 // ticked on its own. A contact with neither gets no card.
@@ -133,8 +133,8 @@ namespace Dalnovia.Pages
                     CBC.CheckedChanged += new EventHandler<CheckedChangedEventArgs>((sender, e) => {
                         // GuestVal is shared by every card's handler, so it is rebuilt on each
                         // change before use rather than captured once per card.
-                        GuestVal = "{\"name\":\"" + Json.GetText(Contact["ContactName"])
-                          + "\",\"cardtype\":\"身份证\",\"cardno\":\"" + Json.GetText(Contact["ContactIDCardNo"]) + "\"},";
+                        GuestVal = "{\"name\":" + JsonConvert.ToString(Json.GetText(Contact["ContactName"]))
+                          + ",\"cardtype\":\"身份证\",\"cardno\":" + JsonConvert.ToString(Json.GetText(Contact["ContactIDCardNo"])) + "},";
                         if (e.Value)
                         {
                             GuestList = GuestList + GuestVal;
@@ -230,8 +230,8 @@ namespace Dalnovia.Pages
                         // The passport entry takes its name from the passport pinyin, then the
                         // general pinyin, then the Chinese name. Keep this chain the same as the
                         // label below so the returned name matches what the user ticked.
-                        GuestVal = "{\"name\":\"" + (!string.IsNullOrEmpty(Json.GetText(Contact["ContactPassportPinyin"])) ? Json.GetText(Contact["ContactPassportPinyin"]) : (!string.IsNullOrEmpty(Json.GetText(Contact["ContactPinyin"])) ? Json.GetText(Contact["ContactPinyin"]) : Json.GetText(Contact["ContactName"])))
-                          + "\",\"cardtype\":\"护照\",\"cardno\":\"" + Json.GetText(Contact["ContactPassportNo"]) + "\"},";
+                        GuestVal = "{\"name\":" + JsonConvert.ToString(!string.IsNullOrEmpty(Json.GetText(Contact["ContactPassportPinyin"])) ? Json.GetText(Contact["ContactPassportPinyin"]) : (!string.IsNullOrEmpty(Json.GetText(Contact["ContactPinyin"])) ? Json.GetText(Contact["ContactPinyin"]) : Json.GetText(Contact["ContactName"])))
+                          + ",\"cardtype\":\"护照\",\"cardno\":" + JsonConvert.ToString(Json.GetText(Contact["ContactPassportNo"])) + "},";
                         if (e.Value)
                         {
                             GuestList = GuestList + GuestVal;

@@ -96,7 +96,7 @@ namespace Dalnovia.Pages
                         HorizontalTextAlignment = TextAlignment.Center,
                         HeightRequest = 35,
                         VerticalTextAlignment = TextAlignment.Center,
-                        TextColor = monthDate.AddDays(k - firstDayOfWeek) < DateTime.Now ? Color.FromHex("#CCCCCC") : ((k % 7 == 0 || k % 7 == 6) ? Color.FromHex("#33CC00") : Color.FromHex("#666666")),
+                        TextColor = monthDate.AddDays(k - firstDayOfWeek) < DateTime.Today ? Color.FromHex("#CCCCCC") : ((k % 7 == 0 || k % 7 == 6) ? Color.FromHex("#33CC00") : Color.FromHex("#666666")),
                     };
                     // Leading blank cells get no tap handler, so only real dates can be picked.
                     if (k >= firstDayOfWeek)

@@ -279,9 +279,9 @@ namespace Dalnovia.Pages
 
 
 
-                // These fields are shared with the Appearing handler. After the trip loop below
-                // they hold the values of the last trip only, not sums, and the handler reads them
-                // the next time the page appears.
+                // These fields are shared with the Appearing handler. The trip loop below uses them
+                // for one trip at a time, and after it they get back the sums over every trip, which
+                // the handler reads the next time the page appears.
                 Price = 0;
                 airporttax = 0;
                 fueltax = 0;
@@ -362,6 +362,10 @@ namespace Dalnovia.Pages
 
                     D++;
                 }
+                Price = TicketTotalPrice;
+                airporttax = BuildTotalSales;
+                fueltax = FuelTotalSales;
+                settleprice = TicketTotalFloor;
 
 
                 RequestOrderJson.Append("],")
@@ -443,9 +447,9 @@ namespace Dalnovia.Pages
 
                 await DisplayAlert("系统提醒", Result["message"].ToString(), "确定");
 
-                // Navigation leaves this page only when the code differs from "1". In the other
-                // case the user stays here after the alert.
-                if (Result["code"].ToString() != "1")
+                // Navigation leaves this page only on the success code "0". In any other case
+                // the user stays here after the alert.
+                if (Result["code"].ToString() == "0")
                 {
                     // The list page is pushed before this page is removed, so the navigation stack
                     // is never left without a visible page.

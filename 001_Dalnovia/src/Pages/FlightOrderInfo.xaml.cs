@@ -276,7 +276,7 @@ namespace Dalnovia.Pages
                     };
 
                     // Every action handler follows the same pattern: call the order service, show
-                    // a message, push a freshly loaded copy of this page, then remove this one.
+                    // a message, and on success push a freshly loaded copy of this page, then remove this one.
                     // Removing this page after the push leaves a single copy of the order on the
                     // back stack, and the new copy shows the updated state.
                     ConfirmButton.Clicked += async (s, e) => {
@@ -285,7 +285,8 @@ namespace Dalnovia.Pages
                         // Notifying ticketing sends AuditStatus "1".
                         bool Status = Dalnovia.Common.Order.OrderConfirm("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
 
-                        await DisplayAlert("提示", "出票通知已发送成功", "确认");
+                        await DisplayAlert("提示", Status ? "出票通知已发送成功" : "出票通知发送失败", "确认");
+                        if (!Status) return;
 
                         await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
 
@@ -332,7 +333,8 @@ namespace Dalnovia.Pages
 
                         bool Status = Dalnovia.Common.Order.OrderRefund("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
 
-                        await DisplayAlert("提示", "退票通知已发送成功", "确认");
+                        await DisplayAlert("提示", Status ? "退票通知已发送成功" : "退票通知发送失败", "确认");
+                        if (!Status) return;
 
                         await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
 
@@ -397,7 +399,8 @@ namespace Dalnovia.Pages
                         // differ only in the service method and that value.
                         bool Status = Dalnovia.Common.Order.OrderSend("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
 
-                        await DisplayAlert("提示", "订单已发送成功", "确认");
+                        await DisplayAlert("提示", Status ? "订单已发送成功" : "订单发送失败", "确认");
+                        if (!Status) return;
 
                         await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
 
@@ -429,7 +432,8 @@ namespace Dalnovia.Pages
 
                         bool Status = Dalnovia.Common.Order.OrderCancel("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"0\"}");
 
-                        await DisplayAlert("提示", "取消通知已发送！", "确认");
+                        await DisplayAlert("提示", Status ? "取消通知已发送！" : "取消通知发送失败！", "确认");
+                        if (!Status) return;
 
                         await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
 
@@ -495,7 +499,8 @@ namespace Dalnovia.Pages
 
                         bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
 
-                        await DisplayAlert("提示", "操作成功", "确认");
+                        await DisplayAlert("提示", Status ? "操作成功" : "操作失败", "确认");
+                        if (!Status) return;
 
                         await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
 
@@ -527,7 +532,8 @@ namespace Dalnovia.Pages
 
                         bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"flight\",\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"9\"}");
 
-                        await DisplayAlert("提示", "操作成功", "确认");
+                        await DisplayAlert("提示", Status ? "操作成功" : "操作失败", "确认");
+                        if (!Status) return;
 
                         await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + Dalnovia.Common.Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
 

@@ -89,7 +89,7 @@ namespace Dalnovia.Pages
                 } }
             }};
             ParJson.Clear();
-            ParJson.Append("={").Append("\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\",").Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",").Append("\"Condition\":{").Append("\"PageNumber\":10,").Append("\"Page\":1, ").Append("\"OrderNo\":\"\", ").Append("\"Statuss\":\"0,1,2\",").Append("\"ClientName\":\"" + Json.GetText(Client["result"]["ClientShortName"]) + "\", ").Append("\"GuestName\":\"\", ").Append("\"StartDate\":\"\", ").Append("\"EndDate\":\"\", ").Append("\"TripStartDate\":\"" + DateTime.Now.ToString("yyyy-MM-dd") + "\", ").Append("\"TripEndDate\":\"" + DateTime.Now.AddDays(70).ToString("yyyy-MM-dd") + "\",").Append("\"TicketStatus\":99, ").Append("\"Type\":99,").Append("\"Tmc\":99").Append("}").Append("}");
+            ParJson.Append("={").Append("\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\",").Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",").Append("\"Condition\":{").Append("\"PageNumber\":10,").Append("\"Page\":1, ").Append("\"OrderNo\":\"\", ").Append("\"Statuss\":\"0,1,2\",").Append("\"ClientName\":" + JsonConvert.ToString(Json.GetText(Client["result"]["ClientShortName"])) + ", ").Append("\"GuestName\":\"\", ").Append("\"StartDate\":\"\", ").Append("\"EndDate\":\"\", ").Append("\"TripStartDate\":\"" + DateTime.Now.ToString("yyyy-MM-dd") + "\", ").Append("\"TripEndDate\":\"" + DateTime.Now.AddDays(70).ToString("yyyy-MM-dd") + "\",").Append("\"TicketStatus\":99, ").Append("\"Type\":99,").Append("\"Tmc\":99").Append("}").Append("}");
             ResultJson = Http.Post(ApiConfig.DalnoviaApiUrl + "Flight/OrderList", ParJson.ToString());
             JObject OrderList = (JObject)JsonConvert.DeserializeObject(ResultJson);
             StackLayout PlanSApan = new StackLayout();
@@ -120,7 +120,7 @@ namespace Dalnovia.Pages
                 } }
             }};
             ParJson.Clear();
-            ParJson.Append("={").Append("\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\",").Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",").Append("\"Condition\":{").Append("\"PageNumber\":10,").Append("\"Page\":1, ").Append("\"ClientCode\":\"" + Json.GetText(Client["result"]["ClientCode"]) + "\", ").Append("\"ContactName\":\"" + UserPreferences.Get("ContactName") + "\", ").Append("\"Status\":\"0\"").Append("}").Append("}");
+            ParJson.Append("={").Append("\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\",").Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",").Append("\"Condition\":{").Append("\"PageNumber\":10,").Append("\"Page\":1, ").Append("\"ClientCode\":\"" + Json.GetText(Client["result"]["ClientCode"]) + "\", ").Append("\"ContactName\":" + JsonConvert.ToString(UserPreferences.Get("ContactName") ?? "") + ", ").Append("\"Status\":\"0\"").Append("}").Append("}");
             ResultJson = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ContactRemindList", ParJson.ToString());
             JObject Remind = (JObject)JsonConvert.DeserializeObject(ResultJson);
             if(Numberic.ConvertToInt32(Json.GetText(Remind["result"]["Total"]), 0) > 0){

@@ -599,8 +599,8 @@ namespace Dalnovia.Pages
                         @"{""HotelCity"":""" + HotelCity.Text +
                         @""",""StartDate"":""" + StartDate.Text +
                         @""",""EndDate"":""" + EndDate.Text +
-                        @""",""HotelKey"":""" + HotelKey.Text +
-                        @""",""Page"":" + "1" +
+                        @""",""HotelKey"":" + JsonConvert.ToString(HotelKey.Text ?? "") +
+                        @",""Page"":" + "1" +
                         @",""RoomNumber"":""" + RoomNumber.SelectedItem.ToString().Replace("间", "") +
                         @""",""AdultNumber"":""" + AdultNumber.SelectedItem.ToString().Replace("人", "") +
                         @""",""ChildrenNumber"":""" + ChildrenNumber.SelectedItem.ToString().Replace("人", "") + @"""}";

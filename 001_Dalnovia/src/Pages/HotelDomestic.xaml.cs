@@ -27,11 +27,11 @@ namespace Dalnovia.Pages
                 Title = RequestJson["HotelCity"].GetText();
                 // Same Hotel object and sign as the international search; the signed text is sent
                 // unchanged as "Hotel".
-                string HotelJson = "{\"City\":\"" + RequestJson["HotelCity"].GetText() + "\",\"CheckIn\":\"" + RequestJson["StartDate"].GetText() + "\",\"CheckOut\":\"" + RequestJson["EndDate"].GetText() + "\",\"Keyword\":\"" + RequestJson["HotelKey"].GetText() + "\",\"Page\":" + RequestJson["Page"].GetText() + "}";
+                string HotelJson = "{\"City\":\"" + RequestJson["HotelCity"].GetText() + "\",\"CheckIn\":\"" + RequestJson["StartDate"].GetText() + "\",\"CheckOut\":\"" + RequestJson["EndDate"].GetText() + "\",\"Keyword\":" + JsonConvert.ToString(RequestJson["HotelKey"].GetText()) + ",\"Page\":" + RequestJson["Page"].GetText() + "}";
                 string HotelSign = HotelJson + ApiConfig.HotelPassword;
                 HotelSign = HotelSign.ToLower();
                 HotelSign = HotelSign.MD5().ToLower();
-                string Parameters = "DomesticHotelSearch?RequestJson={\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\", \"Sign\":\"" + HotelSign + "\", \"Hotel\":" + HotelJson + "}";
+                string Parameters = "DomesticHotelSearch?RequestJson=" + Uri.EscapeDataString("{\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\", \"Sign\":\"" + HotelSign + "\", \"Hotel\":" + HotelJson + "}");
                 string ResultHtml = Http.Get(ApiUrl + Parameters);
                 JObject ResultJson = (JObject)JsonConvert.DeserializeObject(ResultHtml);
 
@@ -39,7 +39,7 @@ namespace Dalnovia.Pages
 
                 // The paging template keeps every field of the request, so RoomNumber still reaches
                 // HotelDomesticInfo from any page.
-                string Request = "{\"HotelCity\":\"" + RequestJson["HotelCity"].GetText() + "\",\"StartDate\":\"" + RequestJson["StartDate"].GetText() + "\",\"EndDate\":\"" + RequestJson["EndDate"].GetText() + "\",\"HotelKey\":\"" + RequestJson["HotelKey"].GetText() + "\",\"Page\":{Page},\"RoomNumber\":\"" + RequestJson["RoomNumber"].GetText() + "\",\"AdultNumber\":\"" + RequestJson["AdultNumber"].GetText() + "\",\"ChildrenNumber\":\"" + RequestJson["ChildrenNumber"].GetText() + "\"}";
+                string Request = "{\"HotelCity\":\"" + RequestJson["HotelCity"].GetText() + "\",\"StartDate\":\"" + RequestJson["StartDate"].GetText() + "\",\"EndDate\":\"" + RequestJson["EndDate"].GetText() + "\",\"HotelKey\":" + JsonConvert.ToString(RequestJson["HotelKey"].GetText()) + ",\"Page\":{Page},\"RoomNumber\":\"" + RequestJson["RoomNumber"].GetText() + "\",\"AdultNumber\":\"" + RequestJson["AdultNumber"].GetText() + "\",\"ChildrenNumber\":\"" + RequestJson["ChildrenNumber"].GetText() + "\"}";
                 int Page = RequestJson["Page"].GetText().ConvertToInt32(1);
                 int TotalPage = 1;
                 if (ResultJson["code"].GetText() != "1")

@@ -160,11 +160,11 @@ namespace Dalnovia.Pages
 									StringBuilder Order = new StringBuilder();
 
 									Order.Append("{")
-									.Append("\"hotelname\":\"" + Json.GetText(HotelInfo["name"]) + "\",")
-									.Append("\"hoteltel\":\"" + Json.GetText(HotelInfo["tel"]) + "\",")
-									.Append("\"hotelcity\":\"" + Json.GetText(HotelInfo["city"]) + "\",")
-									.Append("\"hoteladdress\":\"" + Json.GetText(HotelInfo["address"]) + "\",")
-									.Append("\"roomname\":\"" + Json.GetText(Room["name"]) + "\",")
+									.Append("\"hotelname\":" + JsonConvert.ToString(Json.GetText(HotelInfo["name"])) + ",")
+									.Append("\"hoteltel\":" + JsonConvert.ToString(Json.GetText(HotelInfo["tel"])) + ",")
+									.Append("\"hotelcity\":" + JsonConvert.ToString(Json.GetText(HotelInfo["city"])) + ",")
+									.Append("\"hoteladdress\":" + JsonConvert.ToString(Json.GetText(HotelInfo["address"])) + ",")
+									.Append("\"roomname\":" + JsonConvert.ToString(Json.GetText(Room["name"])) + ",")
 									.Append("\"startdate\":\"" + Json.GetText(RequestJson["StartDate"]) + "\",")
 									.Append("\"enddate\":\"" + Json.GetText(RequestJson["EndDate"]) + "\",")
 									.Append("\"price\":\"" + RoomPrice.ToString() + "\",")

@@ -25,17 +25,17 @@ namespace Dalnovia.Pages
 
                 JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString);
                 Title = RequestJson["HotelCity"].GetText();
-                string HotelJson = "{\"City\":\"" + RequestJson["HotelCity"].GetText() + "\",\"CheckIn\":\"" + RequestJson["StartDate"].GetText() + "\",\"CheckOut\":\"" + RequestJson["EndDate"].GetText() + "\",\"Keyword\":\"" + RequestJson["HotelKey"].GetText() + "\",\"Page\":" + RequestJson["Page"].GetText() + "}";
+                string HotelJson = "{\"City\":\"" + RequestJson["HotelCity"].GetText() + "\",\"CheckIn\":\"" + RequestJson["StartDate"].GetText() + "\",\"CheckOut\":\"" + RequestJson["EndDate"].GetText() + "\",\"Keyword\":" + JsonConvert.ToString(RequestJson["HotelKey"].GetText()) + ",\"Page\":" + RequestJson["Page"].GetText() + "}";
                 string HotelSign = HotelJson + ApiConfig.HotelPassword;
                 HotelSign = HotelSign.ToLower();
                 HotelSign = HotelSign.MD5().ToLower();
-                string Parameters = "InternationalHotelSearch?RequestJson={\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\", \"Sign\":\"" + HotelSign + "\", \"Hotel\":" + HotelJson + "}";
+                string Parameters = "InternationalHotelSearch?RequestJson=" + Uri.EscapeDataString("{\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\", \"Sign\":\"" + HotelSign + "\", \"Hotel\":" + HotelJson + "}");
                 string ResultHtml = Http.Get(ApiUrl + Parameters);
                 JObject ResultJson = (JObject)JsonConvert.DeserializeObject(ResultHtml);
 
                 StackLayout HotelResult = new StackLayout();
 
-                string Request = "{\"HotelCity\":\"" + RequestJson["HotelCity"].GetText() + "\",\"StartDate\":\"" + RequestJson["StartDate"].GetText() + "\",\"EndDate\":\"" + RequestJson["EndDate"].GetText() + "\",\"HotelKey\":\"" + RequestJson["HotelKey"].GetText() + "\",\"Page\":{Page},\"RoomNumber\":\"" + RequestJson["RoomNumber"].GetText() + "\",\"AdultNumber\":\"" + RequestJson["AdultNumber"].GetText() + "\",\"ChildrenNumber\":\"" + RequestJson["ChildrenNumber"].GetText() + "\"}";
+                string Request = "{\"HotelCity\":\"" + RequestJson["HotelCity"].GetText() + "\",\"StartDate\":\"" + RequestJson["StartDate"].GetText() + "\",\"EndDate\":\"" + RequestJson["EndDate"].GetText() + "\",\"HotelKey\":" + JsonConvert.ToString(RequestJson["HotelKey"].GetText()) + ",\"Page\":{Page},\"RoomNumber\":\"" + RequestJson["RoomNumber"].GetText() + "\",\"AdultNumber\":\"" + RequestJson["AdultNumber"].GetText() + "\",\"ChildrenNumber\":\"" + RequestJson["ChildrenNumber"].GetText() + "\"}";
                 int Page = RequestJson["Page"].GetText().ConvertToInt32(1);
                 int TotalPage = 1;
                 if (ResultJson["code"].GetText() != "1")
@@ -164,11 +164,11 @@ namespace Dalnovia.Pages
                                         StringBuilder Order = new StringBuilder();
                                         Order
                                             .Append("{")
-                                            .Append("\"hotelname\":\"" + Item["name_cn"].GetText() + "\",")
-                                            .Append("\"hoteltel\":\"" + Item["tel"].GetText() + "\",")
-                                            .Append("\"hotelcity\":\"" + Item["city"].GetText() + "\",")
-                                            .Append("\"hoteladdress\":\"" + Item["address_cn"].GetText() + "\",")
-                                            .Append("\"roomname\":\"" + Room["name_cn"].GetText() + "\",")
+                                            .Append("\"hotelname\":" + JsonConvert.ToString(Item["name_cn"].GetText()) + ",")
+                                            .Append("\"hoteltel\":" + JsonConvert.ToString(Item["tel"].GetText()) + ",")
+                                            .Append("\"hotelcity\":" + JsonConvert.ToString(Item["city"].GetText()) + ",")
+                                            .Append("\"hoteladdress\":" + JsonConvert.ToString(Item["address_cn"].GetText()) + ",")
+                                            .Append("\"roomname\":" + JsonConvert.ToString(Room["name_cn"].GetText()) + ",")
                                             .Append("\"number\":\"" + RequestJson["RoomNumber"].GetText() + "\",")
                                             .Append("\"startdate\":\"" + RequestJson["StartDate"].GetText() + "\",")
                                             .Append("\"enddate\":\"" + RequestJson["EndDate"].GetText() + "\",")

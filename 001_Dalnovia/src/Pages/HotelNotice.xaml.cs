@@ -49,8 +49,8 @@ namespace Dalnovia.Pages
             //预订服务说明
             string Notice = Http.Get(apiUrl.Replace("api/", "") + "Notice.json");
             // Runs synchronously in the constructor, so the page blocks until the notice arrives.
-            // A body that is not a JSON object makes the cast throw and the page is never built.
-            JObject Json = (JObject)JsonConvert.DeserializeObject(Notice.ToString());
+            // A body that is not a JSON object reads as an empty one; a failed request shows its message.
+            JObject Json = JsonConvert.DeserializeObject(Notice.ToString()) as JObject ?? new JObject();
 
             StackLayout NoticeCont = new StackLayout { BackgroundColor = Color.FromHex("#FFFFFF") };
             StackLayout NoticeHotel = new StackLayout
@@ -70,7 +70,7 @@ namespace Dalnovia.Pages
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         LineHeight = 1.5,
                         TextColor = Color.FromHex("#777777"),
-                        Text = Dalnovia.Common.Json.GetText(Json["hotel"])
+                        Text = Dalnovia.Common.Json.GetText(Json["hotel"] ?? Json["message"])
                     }
                 }
             };

@@ -291,7 +291,7 @@ namespace Dalnovia.Pages
 
                     await DisplayAlert("系统提醒", Common.Json.GetText(Result["message"]), "确定");
 
-                    if (Common.Json.GetText(Result["code"]) != "1")
+                    if (Common.Json.GetText(Result["code"]) == "0")
                     {
                         //转到订单列表
                         await Navigation.PushAsync(new HotelOrderList("{\"page\":\"1\"}"));

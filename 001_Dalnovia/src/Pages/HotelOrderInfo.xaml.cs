@@ -86,7 +86,8 @@ namespace Dalnovia.Pages {
 				Button OrderConfirmButton = new Button {HorizontalOptions=LayoutOptions.End,Text="通知预订",HeightRequest=25,FontSize=12,Margin= new Thickness(0,0,5,0),Padding= new Thickness(0,0,0,0),BackgroundColor=Color.FromHex("#339933"),TextColor=Color.FromHex("#FFFFFF")};
 				OrderConfirmButton.Clicked += async (s, e) => {
 					var Status = Dalnovia.Common.Order.OrderConfirm(@"{""OrderType"":""hotel"",""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @""",""AuditStatus"":""1""}");
-					await DisplayAlert("提示", "确认预订通知已发送成功", "确认");
+					await DisplayAlert("提示", Status ? "确认预订通知已发送成功" : "确认预订通知发送失败", "确认");
+					if (!Status) return;
 					// The reload pushes a fresh page that fetches the order again, then removes
 					// this one. Back navigation then skips the stale copy. The request uses the
 					// same {"Request":{"OrderCode":…}} shape the constructor reads.
@@ -110,7 +111,8 @@ namespace Dalnovia.Pages {
 				Button SendButton = new Button {HorizontalOptions=LayoutOptions.Fill,Text="发送",HeightRequest=25,FontSize=12,Margin= new Thickness(0,0,5,0),Padding= new Thickness(0,0,0,0),BackgroundColor=Color.FromHex("#339933"),TextColor=Color.FromHex("#FFFFFF")};
 				SendButton.Clicked += async (s, e) => {
 					var Status = Dalnovia.Common.Order.OrderSend(@"{""OrderType"":""hotel"",""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @""",""AuditStatus"":""1""}");
-					await DisplayAlert("提示", "订单已发送成功", "确认");
+					await DisplayAlert("提示", Status ? "订单已发送成功" : "订单发送失败", "确认");
+					if (!Status) return;
 					await Navigation.PushAsync(new HotelOrderInfo(@"{""Request"":{""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @"""}}"));
 					Navigation.RemovePage(this);
 				};
@@ -119,7 +121,8 @@ namespace Dalnovia.Pages {
 				CancelButton.Clicked += async (s, e) => {
 					// Cancel reports AuditStatus "0", whereas send and confirm report "1".
 					var Status = Dalnovia.Common.Order.OrderCancel(@"{""OrderType"":""hotel"",""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @""",""AuditStatus"":""0""}");
-					await DisplayAlert("提示", "取消通知已发送！", "确认");
+					await DisplayAlert("提示", Status ? "取消通知已发送！" : "取消通知发送失败！", "确认");
+					if (!Status) return;
 					await Navigation.PushAsync(new HotelOrderInfo(@"{""Request"":{""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @"""}}"));
 					Navigation.RemovePage(this);
 				};
@@ -138,7 +141,8 @@ namespace Dalnovia.Pages {
 				Button AuditButton = new Button {HorizontalOptions=LayoutOptions.Fill,Text="通过",HeightRequest=25,FontSize=12,Margin= new Thickness(0,0,5,0),Padding= new Thickness(0,0,0,0),BackgroundColor=Color.FromHex("#339933"),TextColor=Color.FromHex("#FFFFFF")};
 				AuditButton.Clicked += async (s, e) => {
 					var Status = Dalnovia.Common.Order.OrderAudit(@"{""OrderType"":""hotel"",""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @""",""AuditStatus"":""1""}");
-					await DisplayAlert("提示", "操作成功", "确认");
+					await DisplayAlert("提示", Status ? "操作成功" : "操作失败", "确认");
+					if (!Status) return;
 					await Navigation.PushAsync(new HotelOrderInfo(@"{""Request"":{""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @"""}}"));
 					Navigation.RemovePage(this);
 				};
@@ -148,7 +152,8 @@ namespace Dalnovia.Pages {
 					// Rejecting calls the same audit call as approving, with AuditStatus "9"
 					// instead of "1".
 					var Status = Dalnovia.Common.Order.OrderAudit(@"{""OrderType"":""hotel"",""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @""",""AuditStatus"":""9""}");
-					await DisplayAlert("提示", "操作成功", "确认");
+					await DisplayAlert("提示", Status ? "操作成功" : "操作失败", "确认");
+					if (!Status) return;
 					await Navigation.PushAsync(new HotelOrderInfo(@"{""Request"":{""OrderCode"":""" + Json.GetText(Order["result"]["OrderCode"]) + @"""}}"));
 					Navigation.RemovePage(this);
 				};

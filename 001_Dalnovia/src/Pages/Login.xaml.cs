@@ -173,9 +173,9 @@ namespace Dalnovia.Pages
                     // Signin runs synchronously on the UI thread. The 100 ms delay above gives the
                     // loading dialog a chance to draw before the thread blocks.
                     string GetJson = Common.Login.Signin(companyEntry.Text, userEntry.Text, passEntry.Text);
-                    // A reply that is not a JSON object makes this cast throw inside the handler.
-                    // The using block still disposes the loading dialog when that happens.
-                    JObject Json = (JObject)JsonConvert.DeserializeObject(GetJson);
+                    // A reply that is empty or not a JSON object reads as an object with no code,
+                    // so it is shown as a failed sign-in.
+                    JObject Json = JsonConvert.DeserializeObject(GetJson) as JObject ?? new JObject();
                     // Only a code of exactly "0" counts as success. Any other code shows the
                     // server's message and leaves the user on this page.
                     if (Dalnovia.Common.Json.GetText(Json["code"]) == "0")

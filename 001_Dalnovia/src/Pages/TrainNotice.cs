@@ -22,15 +22,15 @@ namespace Dalnovia.Pages
             // The notice file sits at the site root, so the "api/" segment is dropped from the
             // configured API address before appending the file name.
             var TRAIN = Common.Http.Get(apiurl.Replace("api/", "") + "Notice.json");
-            // The cast assumes the response is a JSON object; any other JSON shape makes this cast
-            // throw and the page is not built.
-            Newtonsoft.Json.Linq.JObject TRAINResult = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(TRAIN.ToString());
+            // A body that is not a JSON object reads as an empty one; a failed request shows its
+            // message.
+            Newtonsoft.Json.Linq.JObject TRAINResult = Newtonsoft.Json.JsonConvert.DeserializeObject(TRAIN.ToString()) as Newtonsoft.Json.Linq.JObject ?? new Newtonsoft.Json.Linq.JObject();
             StackLayout itemStack = new StackLayout { BackgroundColor = Color.FromHex("#FFFFFF") };
             var lab = new StackLayout()
             {
                 Children = {
                     new Label {FontAttributes=FontAttributes.Bold, HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "火车票预订须知",FontSize = 18 },
-                    new Label {HorizontalOptions = LayoutOptions.FillAndExpand, Text= Common.Json.GetText(TRAINResult["train"]),FontSize = 14,TextColor=Color.FromHex("#777777"),LineHeight=1.5},
+                    new Label {HorizontalOptions = LayoutOptions.FillAndExpand, Text= Common.Json.GetText(TRAINResult["train"] ?? TRAINResult["message"]),FontSize = 14,TextColor=Color.FromHex("#777777"),LineHeight=1.5},
                 }, };
             itemStack.Children.Add(lab);
             Frame listFrame = new Frame {HasShadow = false, CornerRadius = 2 ,Margin = new Thickness(3,3,3,3),Padding = new Thickness(5,5,5,5),Content = itemStack };

@@ -339,10 +339,10 @@ namespace Dalnovia.Pages
 
                 JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
 
-                // The server message is always shown first. Navigation depends only on whether
-                // "code" equals "1".
+                // The server message is always shown first. Only the success code "0" opens the
+                // order list.
                 await DisplayAlert("系统提醒", Result["message"].ToString(), "确定");
-                if (Result["code"].ToString() != "1")
+                if (Result["code"].ToString() == "0")
                 {
                     await this.Navigation.PushAsync(new TrainOrderList("{\"page\":\"1\"}"));
                 }

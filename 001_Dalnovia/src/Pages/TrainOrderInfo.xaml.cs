@@ -134,10 +134,10 @@ namespace Dalnovia.Pages
                 };
                 OrderGrid1Grid1Button1.Clicked += async (s, e) =>
                 {
-                    // The returned Status is not checked; the success alert and reload always
-                    // follow whatever the call returned.
+                    // The alert tells whether the call succeeded; only a success reloads the page.
                     bool Status = Dalnovia.Common.Order.OrderConfirm("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
-                    await DisplayAlert("提示", "出票通知已发送成功", "确认");
+                    await DisplayAlert("提示", Status ? "出票通知已发送成功" : "出票通知发送失败", "确认");
+                    if (!Status) return;
                     // Pushes a fresh copy of this page for the same order and then removes the
                     // current one, so the reloaded state replaces it and Back does not return to
                     // the stale page. The push comes first, so the stack is never left without
@@ -181,7 +181,8 @@ namespace Dalnovia.Pages
                     // Send and cancel use the same payload shape and differ only in the call and
                     // in AuditStatus, "1" for send and "0" for cancel.
                     bool Status = Dalnovia.Common.Order.OrderSend("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
-                    await DisplayAlert("提示", "订单已发送成功", "确认");
+                    await DisplayAlert("提示", Status ? "订单已发送成功" : "订单发送失败", "确认");
+                    if (!Status) return;
                     await Navigation.PushAsync(new TrainOrderInfo("{\"Request\":{\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
                     Navigation.RemovePage(this);
                 };
@@ -201,7 +202,8 @@ namespace Dalnovia.Pages
                 OrderGrid1Grid1Button2.Clicked += async (s, e) =>
                 {
                     bool Status = Dalnovia.Common.Order.OrderCancel("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"0\"}");
-                    await DisplayAlert("提示", "取消通知已发送！", "确认");
+                    await DisplayAlert("提示", Status ? "取消通知已发送！" : "取消通知发送失败！", "确认");
+                    if (!Status) return;
                     await Navigation.PushAsync(new TrainOrderInfo("{\"Request\":{\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
                     Navigation.RemovePage(this);
                 };
@@ -242,7 +244,8 @@ namespace Dalnovia.Pages
                     // Approve and reject call the same method; AuditStatus "1" approves and "9"
                     // rejects.
                     bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"1\"}");
-                    await DisplayAlert("提示", "操作成功", "确认");
+                    await DisplayAlert("提示", Status ? "操作成功" : "操作失败", "确认");
+                    if (!Status) return;
                     await Navigation.PushAsync(new TrainOrderInfo("{\"Request\":{\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
                     Navigation.RemovePage(this);
                 };
@@ -262,7 +265,8 @@ namespace Dalnovia.Pages
                 OrderGrid1Grid1Button2.Clicked += async (s, e) =>
                 {
                     bool Status = Dalnovia.Common.Order.OrderAudit("{\"OrderType\":\"train\",\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\",\"AuditStatus\":\"9\"}");
-                    await DisplayAlert("提示", "操作成功", "确认");
+                    await DisplayAlert("提示", Status ? "操作成功" : "操作失败", "确认");
+                    if (!Status) return;
                     await Navigation.PushAsync(new TrainOrderInfo("{\"Request\":{\"OrderCode\":\"" + Json.GetText(Order["result"]["OrderCode"]) + "\"}}"));
                     Navigation.RemovePage(this);
                 };

@@ -52,11 +52,10 @@ namespace Dalnovia.Pages
                 string ContactBirthday = DateTime.Now.ToString("yyyy-MM-dd");
                 string ContactDepartment = "";
                 string ContactJob = "";
-                // When the service returns an empty object, the fields keep the defaults above:
-                // empty text, sex 男 and birthday today. Every read below goes through
-                // Contact["result"], so that key must exist whenever the object has any
-                // properties.
-                if (Contact.Count > 0)
+                // When the service returns no result object (an empty object or an error), the
+                // fields keep the defaults above: empty text, sex 男 and birthday today. Every read
+                // below goes through Contact["result"].
+                if (Contact["result"] is JObject)
                 {
                     ContactName = Json.GetText(Contact["result"]["ContactName"]);
                     ContactMobile1 = Json.GetText(Contact["result"]["ContactMobile1"]);
@@ -347,6 +346,7 @@ namespace Dalnovia.Pages
                     // save body is built. Without this, the new JSON would be appended after the
                     // old text.
                     ParJson.Clear();
+                    if (!(Contact["result"] is JObject)) Contact["result"] = new JObject();
                     // The update resends the whole contact record. The nine fields shown on the
                     // page come from the controls, and every other field is copied from the loaded
                     // Contact so the service receives it unchanged. ContactTmsPass is sent empty
@@ -386,7 +386,7 @@ namespace Dalnovia.Pages
                     .Append("\"ContactCardType\":\"" + JsonText(Json.GetText(Contact["result"]["ContactCardType"])) + "\",")
                     .Append("\"ContactCardNo\":\"" + JsonText(Json.GetText(Contact["result"]["ContactCardNo"])) + "\",")
                     .Append("\"ContactCardEndDate\":\"" + JsonText(Json.GetText(Contact["result"]["ContactCardEndDate"])) + "\",")
-                    .Append("\"ContactBirthday\":\"" + JsonText(((DalnoviaMinDatePicker)((StackLayout)((Grid)main.Children[0]).Children[13]).Children[0]).Date.ToString()) + "\",")
+                    .Append("\"ContactBirthday\":\"" + JsonText(((DalnoviaMinDatePicker)((StackLayout)((Grid)main.Children[0]).Children[13]).Children[0]).Date.ToString("yyyy-MM-dd")) + "\",")
                     .Append("\"ContactTmsAudit\":\"" + JsonText(Json.GetText(Contact["result"]["ContactTmsAudit"])) + "\",")
                     .Append("\"ContactRemark\":\"" + JsonText(Json.GetText(Contact["result"]["ContactRemark"])) + "\",")
                     .Append("\"ContactAddtime\":\"" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\",")
@@ -399,9 +399,15 @@ namespace Dalnovia.Pages
                     .Append("\"ContactTmsStatus\":\"" + JsonText(Json.GetText(Contact["result"]["ContactTmsStatus"])) + "\",")
                     .Append("}")
                     .Append("}");
-                    // ResultJson is overwritten with the save response. The alert and navigation
-                    // below follow once Post returns.
+                    // ResultJson is overwritten with the save response. A refusal shows the
+                    // service's message and keeps the page; success shows the alert and goes back.
                     ResultJson = Http.Post(ApiUrl + "Client/ContactUpdate", ParJson.ToString());
+                    JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson);
+                    if (Json.GetText(Result["code"]) != "0")
+                    {
+                        await DisplayAlert("提醒", Json.GetText(Result["message"]), "确认");
+                        return;
+                    }
                     await DisplayAlert("提醒", "操作成功！", "确认");
                     // After the user confirms the alert, the page returns to the previous one.
                     await Navigation.PopAsync();
