@@ -135,6 +135,18 @@ namespace Dalnovia.Tests
             Assert.Empty(p.Crashes);
         }
 
+        // A complete cooperation request by phone call-back, ready to submit.
+        static Phone FillCooperation(TestApp app)
+        {
+            var p = app.Phone;
+            p.Tap("申请合作");
+            p.Type("数量", "20");
+            p.Type("公司全称", "达诺维亚测试公司");
+            p.Pick("沟通方式", 0);
+            p.Type("您的有效电话号码", "021-66668888");
+            return p;
+        }
+
         [Fact]
         public void CooperationFormChecksWhatTheChosenWayNeeds()
         {
@@ -167,12 +179,7 @@ namespace Dalnovia.Tests
         public void CompleteCooperationRequestIsSentAndReturnsToLogin()
         {
             using var app = new TestApp();
-            var p = app.Phone;
-            p.Tap("申请合作");
-            p.Type("数量", "20");
-            p.Type("公司全称", "达诺维亚测试公司");
-            p.Pick("沟通方式", 0);
-            p.Type("您的有效电话号码", "021-66668888");
+            var p = FillCooperation(app);
             p.Tap("提交信息");
             Assert.Contains("您的申请已被受理", p.Alert);
             p.Answer("确认");
@@ -187,12 +194,7 @@ namespace Dalnovia.Tests
         public void ACooperationRequestWithTheServerDownShowsTheErrorAndStays()
         {
             using var app = new TestApp();
-            var p = app.Phone;
-            p.Tap("申请合作");
-            p.Type("数量", "20");
-            p.Type("公司全称", "达诺维亚测试公司");
-            p.Pick("沟通方式", 0);
-            p.Type("您的有效电话号码", "021-66668888");
+            var p = FillCooperation(app);
             app.StopServer();
             p.Tap("提交信息");
             Assert.DoesNotContain("您的申请已被受理", p.Alert);
