@@ -135,6 +135,19 @@ namespace Dalnovia.Tests
             Assert.Empty(p.Crashes);
         }
 
+        [Fact]
+        public void TheTravellerListWithTheServerDownListsNoOne()
+        {
+            using var app = new TestApp();
+            var p = app.SignIn("wangjg", "wang123").Phone;
+            p.Tap("我的");
+            app.StopServer();
+            p.Tap("旅客信息");
+            Assert.IsType<DalnoviaGuestPicker>(p.Top);
+            Assert.DoesNotContain("王建国", p.Screen());
+            Assert.Empty(p.Crashes);
+        }
+
         // A complete cooperation request by phone call-back, ready to submit.
         static Phone FillCooperation(TestApp app)
         {
