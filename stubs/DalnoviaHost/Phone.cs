@@ -1,7 +1,7 @@
-// Stand-in for the phone: the Android head (002_DalnoviaDroid, whose activity calls Forms.Init,
+// Stand-in for the phone: the Android head (Dalnovia.Droid, whose activity calls Forms.Init,
 // Dalnovia.Initialization.Init and LoadApplication) and the part of the Xamarin.Forms renderer the
 // app relies on (pages made platform-enabled, Appearing/Disappearing, alerts, hardware back,
-// fingers), with a text screen instead of pixels. Items 1-8 of DESIGN.md "The start".
+// fingers), with a text screen instead of pixels.
 using System;
 using System.Collections.Generic;
 using StackTrace = System.Diagnostics.StackTrace;
