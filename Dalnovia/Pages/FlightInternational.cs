@@ -5,11 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Button = Xamarin.Forms.Button;
-using Frame = Xamarin.Forms.Frame;
-using Image = Xamarin.Forms.Image;
-using Label = Xamarin.Forms.Label;
-using Orientation = Xamarin.Forms.StackOrientation;
 
 namespace Dalnovia.Pages
 {

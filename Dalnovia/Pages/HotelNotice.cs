@@ -9,15 +9,6 @@ using Xamarin.Essentials;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using S = System.Diagnostics.Debug;
-
-using I = System.Object;
-using Z = System.Threading.Tasks;
-using U = System.Math;
-using V = System.Double;
-using W = System.Int32;
-using X = System.Int64;
-using Y = System.String;
 
 
 

@@ -11,15 +11,7 @@ using Xamarin.Essentials;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using S = System.Diagnostics.Debug;
-
-using I = System.Object;
-using Z = System.Threading.Tasks;
-using U = System.Math;
-using V = System.Double;
-using W = System.Int32;
-using X = System.Int64;
-using Y = System.String;
+using System.Threading.Tasks;
 
 namespace Dalnovia.Pages
 {
@@ -169,7 +161,7 @@ namespace Dalnovia.Pages
                 // the error alert has been awaited.
                 using (UserDialogs.Instance.Loading("请稍后，登录中..."))
                 {
-                    await Z.Task.Delay(100);
+                    await Task.Delay(100);
                     // Signin runs synchronously on the UI thread. The 100 ms delay above gives the
                     // loading dialog a chance to draw before the thread blocks.
                     string GetJson = Common.Login.Signin(companyEntry.Text, userEntry.Text, passEntry.Text);
