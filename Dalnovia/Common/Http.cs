@@ -40,9 +40,9 @@ namespace Dalnovia.Common
                     {
                         HttpWebResponse = (HttpWebResponse)HttpWebRequest.GetResponse();
                     }
-                    catch (WebException example) when (example.Response != null)
+                    catch (WebException ex) when (ex.Response != null)
                     {
-                        HttpWebResponse = (HttpWebResponse)example.Response;
+                        HttpWebResponse = (HttpWebResponse)ex.Response;
                     }
                     using (HttpWebResponse)
                     using (StreamReader RespReader = new StreamReader(HttpWebResponse.GetResponseStream(), Encoding.UTF8))

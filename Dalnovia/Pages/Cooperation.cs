@@ -479,9 +479,9 @@ namespace Dalnovia.Pages
                 // added to the message on the visit path.
                 string time = Time.Time.ToString();
 
-                // This text holds the success confirmation shown after sending, despite its name.
+                // This text holds the success confirmation shown after sending.
                 // Each contact branch sets its own text.
-                string errmsg = "";
+                string successmsg = "";
 
                 string mailbody = "";
                 // Status turns false at the first missing required field. After that it blocks
@@ -525,9 +525,9 @@ namespace Dalnovia.Pages
                     // time of day. At 08:59 or at 17:00 sharp the off-hours reply is chosen.
                     // Weekdays are not considered.
                     if (DateTime.Now > Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd 09:00:00")) && DateTime.Now < Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd 17:00:00")))
-                        errmsg = "您的申请已被受理，我们将尽快与您联系，请保持电话畅通并注意接听021-5550开头的电话！";
+                        successmsg = "您的申请已被受理，我们将尽快与您联系，请保持电话畅通并注意接听021-5550开头的电话！";
                     else
-                        errmsg = "您的申请已被受理，目前不是我们的工作时间，我们将在下一个工作日与您联系，请保持电话畅通并注意接听021-5550开头的电话！";
+                        successmsg = "您的申请已被受理，目前不是我们的工作时间，我们将在下一个工作日与您联系，请保持电话畅通并注意接听021-5550开头的电话！";
                 }
                 // The visit path checks name, then mobile, then address, in that order. The first
                 // empty field is the one reported.
@@ -555,7 +555,7 @@ namespace Dalnovia.Pages
                     mailbody += "；地址：" + address;
                     mailbody += "；期望拜访时间：" + day + " " + time;
 
-                    errmsg = "您的申请已被受理，我们将尽快与您联系进行确认，请保持电话畅通并注意接听021-5550开头的电话！";
+                    successmsg = "您的申请已被受理，我们将尽快与您联系进行确认，请保持电话畅通并注意接听021-5550开头的电话！";
                 }
                 if (Status)
                 {
@@ -581,7 +581,7 @@ namespace Dalnovia.Pages
                         await DisplayAlert("提醒", Json.GetText(Result["message"]), "确认");
                         return;
                     }
-                    await DisplayAlert("提醒", errmsg, "确认");
+                    await DisplayAlert("提醒", successmsg, "确认");
                     // The page is popped only after the user dismisses the confirmation alert.
                     await Navigation.PopAsync(true);
                 }

@@ -33,10 +33,10 @@ namespace Dalnovia.Pages
             // page is being built.
             string CityString = Common.Flight.GetCityList(Json.GetText(RequestJson["Request"]["Country"]));
             JObject CityJson = (JObject)JsonConvert.DeserializeObject(CityString.ToString());            
-            string City = Json.GetText(RequestJson["Request"]["Key"]);
+            string CityKey = Json.GetText(RequestJson["Request"]["Key"]);
             // An empty Key means the hot-city view. Any other key is uppercased so it compares
             // directly with the uppercased "acronym" values and the sidebar letters.
-            City = City == "" ? "热门" : City.ToUpper();
+            CityKey = CityKey == "" ? "热门" : CityKey.ToUpper();
 
             this.Title = "城市选择";
 
@@ -337,7 +337,7 @@ namespace Dalnovia.Pages
                 Margin = new Thickness(0, 0, 0, 0),
                 BackgroundColor = Color.FromHex("#EEEEEE"),
             };
-            // The first entry is the hot list and the rest are letters. The entry equal to City
+            // The first entry is the hot list and the rest are letters. The entry equal to CityKey
             // gets a white background to mark the current view. Tapping an entry reloads the
             // picker with that entry as Key.
             foreach (string L in "热门,A,B,C,D,E,F,G,H,I,J,K,L,M,N,O,P,Q,R,S,T,U,V,W,X,Y,Z".Split(','))
@@ -348,7 +348,7 @@ namespace Dalnovia.Pages
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center,
                     FontSize = 12,
-                    BackgroundColor = City == L.ToUpper() ? Color.FromHex("#FFFFFF") : Color.FromHex("#EEEEEE"),
+                    BackgroundColor = CityKey == L.ToUpper() ? Color.FromHex("#FFFFFF") : Color.FromHex("#EEEEEE"),
                     Text = L
                 };
 
@@ -396,7 +396,7 @@ namespace Dalnovia.Pages
                 // In the hot view a city is listed when its "hot" flag is "1". Otherwise it is
                 // listed when its "acronym" equals the selected letter. Because "热门" is never an
                 // acronym value, the two cases do not overlap.
-                if (Json.GetText(CityResult["acronym"]).ToUpper() == City || (City == "热门" && Json.GetText(CityResult["hot"]).ToUpper() == "1"))
+                if (Json.GetText(CityResult["acronym"]).ToUpper() == CityKey || (CityKey == "热门" && Json.GetText(CityResult["hot"]).ToUpper() == "1"))
                 { 
                     Label CityLabel = new Label
                     {

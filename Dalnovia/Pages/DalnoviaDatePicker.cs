@@ -49,7 +49,7 @@ namespace Dalnovia.Pages
             int months = 12;
             DateTime today = DateTime.Now;
             DateTime monthDate = today;
-            int dayOfMonth = 0;
+            int cellCount = 0;
             int firstDayOfWeek = 0;
             DateTime lastDate = Convert.ToDateTime(today.ToString("yyyy-MM-01")).AddMonths(1).AddDays(-1);
             int lastDay = lastDate.Day;
@@ -80,14 +80,14 @@ namespace Dalnovia.Pages
                 firstDayOfWeek = Convert.ToInt16(monthDate.DayOfWeek);
                 // Total cells are the leading blanks plus the days in the month. A 31-day month
                 // starting on a Wednesday needs 34 cells, which is 5 rows of 7.
-                dayOfMonth = lastDay + firstDayOfWeek;
+                cellCount = lastDay + firstDayOfWeek;
                 dayGrid = new Grid()
                 {
                     HorizontalOptions = LayoutOptions.Fill,
                     RowSpacing = 0,
                     ColumnSpacing = 0
                 };
-                for (int k = 0; k < dayOfMonth; k++)
+                for (int k = 0; k < cellCount; k++)
                 {
                     var dayLabel = new Label()
                     {

@@ -55,7 +55,7 @@ namespace Dalnovia.Pages
             string Name ="";
             string Mobile = "";
             string Cardno = "";
-            string ChinaCard = "";
+            string PassportNo = "";
             string PassportName = "";
             // These defaults are what the form shows when the lookup returns an empty object.
             string Sex = "男";
@@ -71,7 +71,7 @@ namespace Dalnovia.Pages
                  Name = Json.GetText(Contact["result"]["ContactName"]);
                 Mobile = Json.GetText(Contact["result"]["ContactMobile1"]);
                 Cardno = Json.GetText(Contact["result"]["ContactIDCardNo"]);
-                ChinaCard = Json.GetText(Contact["result"]["ContactPassportNo"]);
+                PassportNo = Json.GetText(Contact["result"]["ContactPassportNo"]);
                 PassportName = Json.GetText(Contact["result"]["ContactPassportPinyin"]);
                 // Only "1" maps to 男. Any other value, including an empty one, shows as 女. On
                 // save, 男 is written as "1" and 女 as "0".
@@ -208,7 +208,7 @@ namespace Dalnovia.Pages
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 BackgroundColor = Color.FromHex("#FFFFFF"),
-                Text = ChinaCard
+                Text = PassportNo
             };
 
             EditLay.Children.Add(new StackLayout

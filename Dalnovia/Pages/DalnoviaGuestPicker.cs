@@ -258,7 +258,7 @@ namespace Dalnovia.Pages
                     }
                     };
                     Cor.Children.Add(StackDR, 0, 0);
-                    StackLayout Stas = new StackLayout
+                    StackLayout PassportStack = new StackLayout
                     {
                         BackgroundColor = Color.FromHex("#FFFFFF"),
                         Padding = new Thickness(5, 5, 5, 5),
@@ -293,7 +293,7 @@ namespace Dalnovia.Pages
                             //开新窗口
                             await this.Navigation.PushAsync(new DalnoviaGuestEditPicker(Json.GetText(Contact["ContactCode"])));
                         };
-                        Stas.GestureRecognizers.Add(parentEventRecognizer);
+                        PassportStack.GestureRecognizers.Add(parentEventRecognizer);
                     }
                     Frame FrameList = new Frame
                     {
@@ -302,7 +302,7 @@ namespace Dalnovia.Pages
                         BackgroundColor = Color.FromHex("#009933"),
                         HasShadow = false,
                         CornerRadius = 3,
-                        Content = Stas,
+                        Content = PassportStack,
                     };
                     //清单加到结构
                     StackMain.Children.Add(FrameList);

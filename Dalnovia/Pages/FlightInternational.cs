@@ -47,9 +47,9 @@ namespace Dalnovia.Pages
 
 
             sign = sign.ToLower();
-            var POSTRequest = "flightsearch?RequestJson={\"Channel\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientCode") + "\",\"Sign\":\"" + sign + "\",\"Flight\":" + Segment + "}";
+            var paramString = "flightsearch?RequestJson={\"Channel\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientCode") + "\",\"Sign\":\"" + sign + "\",\"Flight\":" + Segment + "}";
 
-            var GetResult = Common.Http.Get(url + POSTRequest);
+            var GetResult = Common.Http.Get(url + paramString);
 
             JObject jo = (JObject)JsonConvert.DeserializeObject(GetResult);
             StackLayout ss = new StackLayout { };
@@ -132,7 +132,7 @@ namespace Dalnovia.Pages
 
 
 
-                            Label departuretimehm = new Label
+                            Label arrivetime = new Label
                             {
                                 HorizontalOptions = LayoutOptions.Fill,
 
@@ -143,7 +143,7 @@ namespace Dalnovia.Pages
                                 Text = Convert.ToDateTime(Common.Json.GetText(flight["arrivetime"])).ToString("HH:mm")
 
                             };
-                            TripItem.Children.Add(departuretimehm, 2, TripRow);
+                            TripItem.Children.Add(arrivetime, 2, TripRow);
 
 
 

@@ -32,7 +32,7 @@ namespace Dalnovia.Pages
             this.Title = "机票订单";
             // RequestString must be a JSON object containing "trips" and "prices" arrays. The text
             // is also kept unchanged in AirInfo for submission.
-            JObject jsonConvert = (JObject)JsonConvert.DeserializeObject(RequestString);
+            JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString);
             string AirInfo = RequestString;
             string GuestInfo = "";
             StackLayout stackLayout = new StackLayout();
@@ -47,7 +47,7 @@ namespace Dalnovia.Pages
             int D = 0;
             // D pairs each trip with the price entry at the same position. These sums cover every
             // trip and are used only while the page is being built.
-            foreach (JToken trip in jsonConvert["trips"])
+            foreach (JToken trip in RequestJson["trips"])
             {
                 JObject item = (JObject)trip;
                 StackLayout sl = new StackLayout
@@ -71,15 +71,15 @@ namespace Dalnovia.Pages
                       HorizontalOptions= LayoutOptions.Fill,
                         FontSize = 16,
                         TextColor = Color.FromHex("#999999"),
-                        Text = Json.GetText(jsonConvert["prices"][D]["seats"][D]["seatmsg"]) +  "  票价：¥" + Convert.ToDecimal(Json.GetText(jsonConvert["prices"][D]["price"])) +
-                "   机建+燃油：¥" + (Convert.ToDecimal(Json.GetText(jsonConvert["prices"][D]["airporttax"])) + Convert.ToDecimal(Json.GetText(jsonConvert["prices"][D]["fueltax"]))).ToString("F2")
+                        Text = Json.GetText(RequestJson["prices"][D]["seats"][D]["seatmsg"]) +  "  票价：¥" + Convert.ToDecimal(Json.GetText(RequestJson["prices"][D]["price"])) +
+                "   机建+燃油：¥" + (Convert.ToDecimal(Json.GetText(RequestJson["prices"][D]["airporttax"])) + Convert.ToDecimal(Json.GetText(RequestJson["prices"][D]["fueltax"]))).ToString("F2")
                   }
                 }
                 };
-                Price += Convert.ToDecimal(Json.GetText(jsonConvert["prices"][D]["price"]));
-                airporttax += Convert.ToDecimal(Json.GetText(jsonConvert["prices"][D]["airporttax"]));
-                fueltax += Convert.ToDecimal(Json.GetText(jsonConvert["prices"][D]["fueltax"]));
-                settleprice += Convert.ToDecimal(Json.GetText(jsonConvert["prices"][D]["settleprice"]));
+                Price += Convert.ToDecimal(Json.GetText(RequestJson["prices"][D]["price"]));
+                airporttax += Convert.ToDecimal(Json.GetText(RequestJson["prices"][D]["airporttax"]));
+                fueltax += Convert.ToDecimal(Json.GetText(RequestJson["prices"][D]["fueltax"]));
+                settleprice += Convert.ToDecimal(Json.GetText(RequestJson["prices"][D]["settleprice"]));
                 StackLayout.Children.Add(sl);
                 D++;
             }
@@ -108,8 +108,8 @@ namespace Dalnovia.Pages
             };
 
 
-            TapGestureRecognizer SettlementAddTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            SettlementAddTap.Tapped += (async (s, e) =>
+            TapGestureRecognizer selectGuestTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+            selectGuestTap.Tapped += (async (s, e) =>
             {
                 // The loading dialog is disposed only after the push has finished. The short delay
                 // gives the dialog a chance to appear before navigation starts.
@@ -127,7 +127,7 @@ namespace Dalnovia.Pages
 
             });
 
-            GuestComposeLabel.GestureRecognizers.Add(SettlementAddTap);
+            GuestComposeLabel.GestureRecognizers.Add(selectGuestTap);
 
             StackLayout guestListStackLayout = new StackLayout();
             //乘机人列表
@@ -475,19 +475,19 @@ namespace Dalnovia.Pages
                 // appearance does not add guests twice.
                 if (BindingContext is Response resp)
                 {
-                    JObject requestJson = (JObject)JsonConvert.DeserializeObject(resp.Value);
+                    JObject objResponse = (JObject)JsonConvert.DeserializeObject(resp.Value);
                     // If the response names no Object, the total stays at ¥0.00 and GuestInfo
                     // stays empty, which blocks submission.
-                    if (string.IsNullOrEmpty(Json.GetText(requestJson["Response"]["Object"])) == false)
+                    if (string.IsNullOrEmpty(Json.GetText(objResponse["Response"]["Object"])) == false)
                     {
                         StackLayout GuestInfoStackLayout = new StackLayout();
                         //清理内容
                         guestListStackLayout.Children.Clear();
                         // This stores the guest array as text, which is what the submit handler
                         // later puts into the order document.
-                        GuestInfo = Json.GetText(requestJson["Response"]["Value"]);
+                        GuestInfo = Json.GetText(objResponse["Response"]["Value"]);
                         //循环乘客信息
-                        foreach (JToken Guest in requestJson["Response"]["Value"])
+                        foreach (JToken Guest in objResponse["Response"]["Value"])
                         {
                             JObject guest = (JObject)Guest;
 

@@ -37,7 +37,7 @@ namespace Dalnovia.Pages
 
                 StringBuilder Json = new StringBuilder();
 
-                string CurrentFrame = "";
+                string ResultJson = "";
 
                 // The leading "=" is part of the body sent to the service. Everything after it is
                 // the JSON text. Removing or moving it changes what the server receives.
@@ -58,9 +58,9 @@ namespace Dalnovia.Pages
                 // This is a blocking call inside the constructor, so the page does not exist until
                 // the response arrives. The parse below expects a JSON object with a "result"
                 // member holding Trips, Guests and the status fields.
-                CurrentFrame = Http.Post(InitUrl + "Flight/OrderInfo", Json.ToString());
+                ResultJson = Http.Post(InitUrl + "Flight/OrderInfo", Json.ToString());
 
-                var Order = (JObject)JsonConvert.DeserializeObject(CurrentFrame.ToString());
+                var Order = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
 
                 StackLayout BigLayout = new StackLayout();
 
@@ -175,7 +175,7 @@ namespace Dalnovia.Pages
 
                 // Row 0 holds the status text and the total price. Row 1, column 1 is the single
                 // slot for whichever action buttons apply.
-                var OrderLabel = new Grid
+                var OrderGrid = new Grid
                 {
                     HorizontalOptions = LayoutOptions.Fill,
 
@@ -295,7 +295,7 @@ namespace Dalnovia.Pages
 
                     Options.Children.Add(ConfirmButton, 2, 0);
 
-                    OrderLabel.Children.Add(Options, 1, 1);
+                    OrderGrid.Children.Add(Options, 1, 1);
 
                 };
 
@@ -342,7 +342,7 @@ namespace Dalnovia.Pages
 
                     };
 
-                    OrderLabel.Children.Add(Options, 1, 1);
+                    OrderGrid.Children.Add(Options, 1, 1);
                 }
 
                 // This block applies when the order is audited but TmcToOA is "0". It offers to
@@ -442,7 +442,7 @@ namespace Dalnovia.Pages
 
                     Options.Children.Add(CancelButton, 2, 0);
 
-                    OrderLabel.Children.Add(Options, 1, 1);
+                    OrderGrid.Children.Add(Options, 1, 1);
                 };
 
                 // The approve and reject buttons appear only for an order still awaiting audit,
@@ -542,12 +542,12 @@ namespace Dalnovia.Pages
 
                     Options.Children.Add(RejectButton, 2, 0);
 
-                    OrderLabel.Children.Add(Options, 1, 1);
+                    OrderGrid.Children.Add(Options, 1, 1);
                 };
 
                 // The frames are stacked in this order: status and price, then segments, then
                 // passengers.
-                var BigFrame = new Frame { HasShadow=false, CornerRadius = 2, Margin = new Thickness(3, 3, 3, 3), Padding = new Thickness(3, 3, 3, 3), Content = OrderLabel };
+                var BigFrame = new Frame { HasShadow=false, CornerRadius = 2, Margin = new Thickness(3, 3, 3, 3), Padding = new Thickness(3, 3, 3, 3), Content = OrderGrid };
 
                 var SmallFrame = new Frame { HasShadow = false, CornerRadius = 2, Margin = new Thickness(3, 3, 3, 3), Padding = new Thickness(3, 3, 3, 3), Content = SmallLayout };
 

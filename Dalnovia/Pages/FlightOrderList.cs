@@ -29,7 +29,7 @@ namespace Dalnovia.Pages
             System.Text.StringBuilder RequestBuilder = new System.Text.StringBuilder();
             string DalnoviaApiUrl = ApiConfig.DalnoviaApiUrl;
             string Result = "";
-            string Source = "";
+            string AuditStaff = "";
             // The body is built by string concatenation and begins with "=", so a value holding a
             // quote changes the JSON structure.
             RequestBuilder.Append("={")
@@ -81,7 +81,7 @@ namespace Dalnovia.Pages
             foreach (JObject Order in OrderList["result"]["Orders"])
             {
                 Guests.Clear();
-                Source = "";
+                AuditStaff = "";
                 StackLayout OrderLayout = new StackLayout
                 {
                     BackgroundColor = Color.FromHex("#FFFFFF"),
@@ -92,11 +92,11 @@ namespace Dalnovia.Pages
                     Guests.Append(Json.GetText(Guest["Name"]) + ";");
                     // Each traveller's AuditStaff value is collected comma-separated and the
                     // trailing comma is trimmed below; the joined string is passed to OrderStatus
-                    // as its source argument.
-                    Source += Json.GetText(Guest["AuditStaff"]) + ",";
+                    // as its AuditStaff argument.
+                    AuditStaff += Json.GetText(Guest["AuditStaff"]) + ",";
                 }
 
-                Source = Source.TrimEnd(',');
+                AuditStaff = AuditStaff.TrimEnd(',');
 
                 Label LabelGuest = new Label
                 {
@@ -123,13 +123,13 @@ namespace Dalnovia.Pages
                     HorizontalOptions = LayoutOptions.Start,
                     FontSize = 14,
                     TextColor = Color.FromHex("#FF4040"),
-                    Text = Common.Order.OrderStatus(Json.GetText(Order["TmcSource"]), Json.GetText(Order["TmcAuditStatus"]), Json.GetText(Order["TmcToOA"]), Source, Json.GetText(Order["OrderStatusName"]), "flight")
+                    Text = Common.Order.OrderStatus(Json.GetText(Order["TmcSource"]), Json.GetText(Order["TmcAuditStatus"]), Json.GetText(Order["TmcToOA"]), AuditStaff, Json.GetText(Order["OrderStatusName"]), "flight")
                 };
                 // The status label goes in column 0 and the total price in column 1 of the same
                 // row.
                 footerLayout.Children.Add(LabelStatus, 0, 0);
 
-                Label LabelTotame = new Label
+                Label LabelTotal = new Label
                 {
                     HorizontalOptions = LayoutOptions.End,
                     FontSize = 14,
@@ -137,7 +137,7 @@ namespace Dalnovia.Pages
                     TextColor = Color.FromHex("#FF6600"),
                     Text = "¥" + Json.GetText(Order["TotalSales"])
                 };
-                footerLayout.Children.Add(LabelTotame, 1, 0);
+                footerLayout.Children.Add(LabelTotal, 1, 0);
 
                 OrderLayout.Children.Add(footerLayout);
 

@@ -92,7 +92,7 @@ namespace Dalnovia.Pages
             ParJson.Append("={").Append("\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\",").Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",").Append("\"Condition\":{").Append("\"PageNumber\":10,").Append("\"Page\":1, ").Append("\"OrderNo\":\"\", ").Append("\"Statuss\":\"0,1,2\",").Append("\"ClientName\":" + JsonConvert.ToString(Json.GetText(Client["result"]["ClientShortName"])) + ", ").Append("\"GuestName\":\"\", ").Append("\"StartDate\":\"\", ").Append("\"EndDate\":\"\", ").Append("\"TripStartDate\":\"" + DateTime.Now.ToString("yyyy-MM-dd") + "\", ").Append("\"TripEndDate\":\"" + DateTime.Now.AddDays(70).ToString("yyyy-MM-dd") + "\",").Append("\"TicketStatus\":99, ").Append("\"Type\":99,").Append("\"Tmc\":99").Append("}").Append("}");
             ResultJson = Http.Post(ApiConfig.DalnoviaApiUrl + "Flight/OrderList", ParJson.ToString());
             JObject OrderList = (JObject)JsonConvert.DeserializeObject(ResultJson);
-            StackLayout PlanSApan = new StackLayout();
+            StackLayout PlanLayout = new StackLayout();
             if(Numberic.ConvertToInt32(Json.GetText(OrderList["result"]["Total"]), 0) > 0){
                 foreach(JObject Order in OrderList["result"]["Orders"]){
                     foreach(JObject Trip in Order["Trips"]){
@@ -100,14 +100,14 @@ namespace Dalnovia.Pages
                         var FlightLabelTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
                         FlightLabelTap.Tapped += async (s, e) => { await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + Json.GetText(Order["OrderCode"]) + "\"}}")); };
                         FlightLabel.GestureRecognizers.Add(FlightLabelTap);
-                        PlanSApan.Children.Add(FlightLabel);
+                        PlanLayout.Children.Add(FlightLabel);
                     }
                 }
             }else{
                 Label NullOrder = new Label{ TextColor = Color.FromHex("#888888"), FontSize =  14, HeightRequest = 30, VerticalTextAlignment = TextAlignment.Center, Text = "暂无行程安排！"};
-                PlanSApan.Children.Add(NullOrder);
+                PlanLayout.Children.Add(NullOrder);
             }
-            JourKuang.Children.Add(PlanSApan);
+            JourKuang.Children.Add(PlanLayout);
             content.Children.Add(new Frame { HasShadow = false, CornerRadius = 2F, Margin = new Thickness(3, 3, 3, 3), Padding = new Thickness(2, 0, 0, 0), BackgroundColor = Color.FromHex("#009933"), Opacity=50, Content = JourKuang } );
             //}   行程安排结束
 

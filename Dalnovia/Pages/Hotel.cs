@@ -140,7 +140,7 @@ namespace Dalnovia.Pages
                 NumberOfTapsRequired = 1
             };
 
-            async void EventHandler(object s, EventArgs e)
+            async void EventHandlerHotelCity(object s, EventArgs e)
             {
                 using (var _UserDialog = Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
                 {
@@ -154,7 +154,7 @@ namespace Dalnovia.Pages
                     await Navigation.PushAsync(new DalnoviaCityPicker(@"{""Request"":{""Value"":""" + HotelCity.Text + @""",""Country"":""" + "0" + @""",""Object"":""HotelCity"",""Page"":""Hotel""}}"));
                 }
             }
-            HotelCityGestureDetector.Tapped += EventHandler;
+            HotelCityGestureDetector.Tapped += EventHandlerHotelCity;
             HotelCity.GestureRecognizers.Add(HotelCityGestureDetector);
 
             StackLayout CityStackLayout = new StackLayout()
@@ -543,7 +543,7 @@ namespace Dalnovia.Pages
             NotesLabel.GestureRecognizers.Add(NotesLabelGestureDetector);
             TotalStackLayout.Children.Add(NotesLabel);
 
-            Frame ForecastView = new Frame()
+            Frame FormFrame = new Frame()
             {
                 HasShadow = false,
                 CornerRadius = 2,
@@ -556,7 +556,7 @@ namespace Dalnovia.Pages
             // the screen.
             Content = new ScrollView()
             {
-                Content = ForecastView
+                Content = FormFrame
             };
 
             #endregion

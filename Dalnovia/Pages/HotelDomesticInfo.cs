@@ -18,7 +18,7 @@ namespace Dalnovia.Pages
 		{
 			// Login.CheckLogin
 			Common.Login.CheckLogin();
-			String depotapiurl = ApiConfig.ApiUrl + "hotel/";
+			String url = ApiConfig.ApiUrl + "hotel/";
 			BackgroundColor = Color.FromHex("#F2F2F2");
 			BackgroundImageSource=ImageSource.FromResource("Dalnovia.Resource.hotelbg.png");
 
@@ -31,15 +31,15 @@ namespace Dalnovia.Pages
 			// the hash is lowercased as well. The head string is sent unchanged as the Hotel
 			// object below, so any change to its fields, order or spacing changes the sign the
 			// server has to match.
-			String depotpassword = (head + ApiConfig.HotelPassword).ToLower();
-			depotpassword = Encryption.MD5(depotpassword).ToLower();
+			String sign = (head + ApiConfig.HotelPassword).ToLower();
+			sign = Encryption.MD5(sign).ToLower();
 			// 请求接口
-			String paramString = "DomesticHotelInfo?RequestJson={\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\", \"Sign\":\"" + depotpassword + "\", \"Hotel\":" + head + "}";
+			String paramString = "DomesticHotelInfo?RequestJson={\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\", \"Sign\":\"" + sign + "\", \"Hotel\":" + head + "}";
 			// The hotel query is a GET with the whole JSON in the query string, built from the
 			// same head that was signed.
-			String postdata = Common.Http.Get(depotapiurl + paramString);
+			String GetResult = Common.Http.Get(url + paramString);
 
-			JObject jhotel = (JObject)JsonConvert.DeserializeObject(postdata);
+			JObject jhotel = (JObject)JsonConvert.DeserializeObject(GetResult);
 			// 房间数
 			int RoomNumber = (int)Numberic.ConvertToInt32(Json.GetText(RequestJson["RoomNumber"]), 1);
 
@@ -71,8 +71,8 @@ namespace Dalnovia.Pages
 				.Append("}");
 				// Client info is fetched only on the success path. Its HotelAddPrice markup is
 				// applied to every nightly price below.
-				String param = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", Condition.ToString());
-				JObject clientinfo = (JObject)JsonConvert.DeserializeObject(param.ToString());
+				String GetClient = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", Condition.ToString());
+				JObject clientinfo = (JObject)JsonConvert.DeserializeObject(GetClient.ToString());
 
 				// An empty hotelinfo list shows the same no-data message as a failed code.
 				if (jhotel["result"]["hotelinfo"].Count() > 0)

@@ -43,13 +43,13 @@ namespace Dalnovia.Pages
 
             decimal Price = default(decimal);
 
-            JObject DBJSon = (JObject)JsonConvert.DeserializeObject(RequestString);
+            JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString);
 
-            Price = Convert.ToDecimal(Common.Json.GetText(DBJSon["price"])) * Convert.ToDecimal(Common.DataTime.GetDateDays(Common.Json.GetText(DBJSon["startdate"]), Common.Json.GetText(DBJSon["enddate"]), "1"));
+            Price = Convert.ToDecimal(Common.Json.GetText(RequestJson["price"])) * Convert.ToDecimal(Common.DataTime.GetDateDays(Common.Json.GetText(RequestJson["startdate"]), Common.Json.GetText(RequestJson["enddate"]), "1"));
 
             // 加载已有数据
 
-            int Number = Common.Numberic.ConvertToInt32(Common.Json.GetText(DBJSon["number"]), 1);
+            int Number = Common.Numberic.ConvertToInt32(Common.Json.GetText(RequestJson["number"]), 1);
 
             StackLayout orderArea = new StackLayout();
 
@@ -64,9 +64,9 @@ namespace Dalnovia.Pages
                     HorizontalOptions = LayoutOptions.Fill,
                     Padding = new Thickness(5, 5, 5, 5),
                     Children ={
-                        new Label{ HorizontalOptions = LayoutOptions.Fill, FontSize=18,FontAttributes=FontAttributes.Bold,Text=Common.Json.GetText(DBJSon["hotelname"]),},
-                        new Label{ HorizontalOptions = LayoutOptions.Fill, FontSize=16, Text=string.Concat(Common.Json.GetText(DBJSon["roomname"]),"  共 ",Common.DataTime.GetDateDays(Common.Json.GetText(DBJSon["startdate"]), Common.Json.GetText(DBJSon["enddate"]),"1")," 晚"),},
-                        new Label{ HorizontalOptions = LayoutOptions.Fill, FontSize=14,TextColor=Color.FromHex("#999999"), Text=string.Concat("住店期间:",Common.Json.GetText(DBJSon["startdate"]), " 至 ", Common.Json.GetText(DBJSon["enddate"]), "  日均价:¥",Common.Json.GetText(DBJSon["price"])),},
+                        new Label{ HorizontalOptions = LayoutOptions.Fill, FontSize=18,FontAttributes=FontAttributes.Bold,Text=Common.Json.GetText(RequestJson["hotelname"]),},
+                        new Label{ HorizontalOptions = LayoutOptions.Fill, FontSize=16, Text=string.Concat(Common.Json.GetText(RequestJson["roomname"]),"  共 ",Common.DataTime.GetDateDays(Common.Json.GetText(RequestJson["startdate"]), Common.Json.GetText(RequestJson["enddate"]),"1")," 晚"),},
+                        new Label{ HorizontalOptions = LayoutOptions.Fill, FontSize=14,TextColor=Color.FromHex("#999999"), Text=string.Concat("住店期间:",Common.Json.GetText(RequestJson["startdate"]), " 至 ", Common.Json.GetText(RequestJson["enddate"]), "  日均价:¥",Common.Json.GetText(RequestJson["price"])),},
                     }
                 }
             };
@@ -193,7 +193,7 @@ namespace Dalnovia.Pages
 
             //操作区域
 
-            Button buttonArea = new Button
+            Button SubmitButton = new Button
             {
                 Margin = new Thickness(3, 3, 3, 3),
                 BackgroundColor = Color.FromHex("#FF571A"),
@@ -203,7 +203,7 @@ namespace Dalnovia.Pages
                 Text = "提交订单"
             };
 
-            buttonArea.Clicked += async (s, e) =>
+            SubmitButton.Clicked += async (s, e) =>
             {
                 if (GuestInfo.Contains("name") == false)
                 {
@@ -305,7 +305,7 @@ namespace Dalnovia.Pages
             };
 
 
-            orderArea.Children.Add(buttonArea);
+            orderArea.Children.Add(SubmitButton);
 
             Content = new ScrollView { Content=orderArea };
 
@@ -369,7 +369,7 @@ namespace Dalnovia.Pages
             };       
         }
 
-        private async void OnAppearing(object s, EventArgs e)
+        private async void OnSelectGuestTapped(object s, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("请稍后，数据加载中...", null, null, true))
             {

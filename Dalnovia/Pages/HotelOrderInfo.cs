@@ -37,7 +37,7 @@ namespace Dalnovia.Pages {
 			JObject Order = JsonConvert.DeserializeObject(Response.ToString()) as JObject;
 			//列表
 			StackLayout OrderListView = new StackLayout();
-			StackLayout StaffListView = new StackLayout();
+			StackLayout RoomListView = new StackLayout();
 			string ApprovalStaff = "";
 			// The order's Rooms must be an array of objects. Each room repeats the hotel name as
 			// its heading.
@@ -48,7 +48,7 @@ namespace Dalnovia.Pages {
 				Room.Children.Add(new Label {FontSize=14,TextColor=Color.FromHex("#666666"),Text="入住期间:"+Json.GetText(Row["StartDate"])+"至"+Json.GetText(Row["EndDate"])});
 				Room.Children.Add(new Label {FontSize=14,TextColor=Color.FromHex("#666666"),Text="入住人:"+Json.GetText(Row["Person"])});
 				StackLayout Panel = Room;
-				StaffListView.Children.Add(Panel);
+				RoomListView.Children.Add(Panel);
 				// Each room adds its approver, so the list keeps one entry per room in room order,
 				// duplicates included. Two rooms approved by Wang give "Wang,Wang,".
 				ApprovalStaff += Json.GetText(Row["AuditStaff"]) + ",";
@@ -162,8 +162,8 @@ namespace Dalnovia.Pages {
 			}
 			//页面
 			Frame FrameStatusLayout = new Frame {HasShadow=false,Margin = new Thickness(3,3,3,3),Padding = new Thickness(3,3,3,3),CornerRadius=2,Content = StatusLayout};
-			Frame FrameStaffListView = new Frame {HasShadow=false,Margin = new Thickness(3,3,3,3),Padding = new Thickness(3,3,3,3),CornerRadius=2,Content = StaffListView};
-			StackLayout Layout = new StackLayout {Children = {FrameStatusLayout,FrameStaffListView}};
+			Frame FrameRoomListView = new Frame {HasShadow=false,Margin = new Thickness(3,3,3,3),Padding = new Thickness(3,3,3,3),CornerRadius=2,Content = RoomListView};
+			StackLayout Layout = new StackLayout {Children = {FrameStatusLayout,FrameRoomListView}};
 			OrderListView.Children.Add(Layout);
 			Content = new ScrollView {Content = OrderListView};
 		}

@@ -23,7 +23,7 @@ namespace Dalnovia.Pages
             Common.Login.CheckLogin();
             /** 页面渲染 **/
             StackLayout BaseView = new StackLayout();
-            StackLayout bbb = new StackLayout();
+            StackLayout ordersView = new StackLayout();
             string clientInfo = "";
             string auditStaff = "";
             JObject json = (JObject) JsonConvert.DeserializeObject(RequestString);
@@ -178,9 +178,9 @@ namespace Dalnovia.Pages
                     HasShadow = false,
                     Content = orderView
                 };
-                // Cards are added to bbb, not BaseView, so the pagination grid appended later sits
+                // Cards are added to ordersView, not BaseView, so the pagination grid appended later sits
                 // after all cards in the same stack.
-                bbb.Children.Add(cardView);
+                ordersView.Children.Add(cardView);
             }
 
             Grid paginationView = new Grid()
@@ -246,9 +246,9 @@ namespace Dalnovia.Pages
                 }
             };
             paginationView.Children.Add(nextPage, 1, 0);
-            bbb.Children.Add(paginationView);
+            ordersView.Children.Add(paginationView);
 
-            BaseView.Children.Add(bbb);
+            BaseView.Children.Add(ordersView);
             // Buttons are greyed and disabled from the Page value at construction time; Page only
             // changes later in a handler that also replaces the page.
             if (Page <= 1)

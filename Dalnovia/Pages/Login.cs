@@ -119,7 +119,7 @@ namespace Dalnovia.Pages
             login.Children.Add(btnSignIn);
 
             //申请合作
-            Label labelQuit = new Label
+            Label labelCooperation = new Label
             {
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -135,9 +135,9 @@ namespace Dalnovia.Pages
             {
                 await Navigation.PushAsync(new Cooperation());
             };
-            labelQuit.GestureRecognizers.Add(tap);
+            labelCooperation.GestureRecognizers.Add(tap);
 
-            login.Children.Add(labelQuit);
+            login.Children.Add(labelCooperation);
 
             //登录框样式
             Frame LoginBox = new Frame

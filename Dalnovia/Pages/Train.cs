@@ -131,7 +131,7 @@ namespace Dalnovia.Pages
 
             RowTwoGrid.Children.Add(StartCityStackLayout, 0, 0);
             //图标
-            StackLayout swNotePadImageStackLayout = new StackLayout
+            StackLayout trainImageStackLayout = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 Children =
@@ -145,7 +145,7 @@ namespace Dalnovia.Pages
                     }
                 }
             };
-            RowTwoGrid.Children.Add(swNotePadImageStackLayout, 1, 0);
+            RowTwoGrid.Children.Add(trainImageStackLayout, 1, 0);
             Label EndCity = new Label
             {
                 HorizontalOptions = LayoutOptions.Fill,
@@ -325,7 +325,7 @@ namespace Dalnovia.Pages
                 WidthRequest = 30,
                 HeightRequest = 30,
             };
-            CheckBox twentyCheckBox = new CheckBox
+            CheckBox twentyFourCheckBox = new CheckBox
             {
                 IsChecked = true,
                 HorizontalOptions = LayoutOptions.Start,
@@ -391,7 +391,7 @@ namespace Dalnovia.Pages
                         FontSize = 12,
                         Text = "12-18点"
                     },
-                        twentyCheckBox,
+                        twentyFourCheckBox,
                         new Label{
                         HorizontalOptions = LayoutOptions.End,
                         VerticalOptions = LayoutOptions.Fill,
@@ -414,7 +414,7 @@ namespace Dalnovia.Pages
                 TextColor = Color.FromHex("#FFFFFF"),
             };
             myStackLayout.Children.Add(searchBtn);
-            var IntroStackLayout = new Label
+            var IntroLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 HorizontalTextAlignment = TextAlignment.End,
@@ -428,9 +428,9 @@ namespace Dalnovia.Pages
                 NumberOfTapsRequired = 1
             };
             // The handler is attached as a named method rather than a lambda.
-            IntroTap.Tapped += gg;
-            IntroStackLayout.GestureRecognizers.Add(IntroTap);
-            myStackLayout.Children.Add(IntroStackLayout);
+            IntroTap.Tapped += OnIntroLabelTapped;
+            IntroLabel.GestureRecognizers.Add(IntroTap);
+            myStackLayout.Children.Add(IntroLabel);
             //容器frame
             Frame frame = new Frame
             {
@@ -460,7 +460,7 @@ namespace Dalnovia.Pages
                     string TrainTime = sixCheckBox.IsChecked ? "6," : "";
                     TrainTime += twelveCheckBox.IsChecked ? "12," : "";
                     TrainTime += eighteenCheckBox.IsChecked ? "18," : "";
-                    TrainTime += twentyCheckBox.IsChecked ? "24," : "";
+                    TrainTime += twentyFourCheckBox.IsChecked ? "24," : "";
                     // This removes the trailing comma left by the last checked slot, so the list
                     // never ends in a separator.
                     TrainTime = TrainTime.TrimEnd(new char[] { ',' });
@@ -513,7 +513,7 @@ namespace Dalnovia.Pages
         /// Handler for the booking-notice link. It opens TrainNotice behind the same loading
         /// overlay and delay used by the picker taps.
         /// </summary>
-        async void gg(object s, EventArgs e)
+        async void OnIntroLabelTapped(object s, EventArgs e)
         {
             using (UserDialogs.Instance.Loading("请稍后，数据加载中..."))
             {

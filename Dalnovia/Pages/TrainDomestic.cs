@@ -22,7 +22,7 @@ namespace Dalnovia.Pages
             CheckBox sixCheckBox;
             CheckBox twelveCheckBox;
             CheckBox eighteenCheckBox;
-            CheckBox twentyCheckBox;
+            CheckBox twentyFourCheckBox;
 
             Button prevButton;
             Button nextButton;
@@ -97,7 +97,7 @@ namespace Dalnovia.Pages
                     var ClientString = Http.Post(ApiUrl2 + "Client/ClientInfo", sb.ToString());
                     var Client = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(ClientString.ToString()) as JObject;
 
-                    var divTrainDate = new StackLayout();
+                    var divFromTime = new StackLayout();
                     var divTrainNo = new StackLayout();
                     var divToTime = new StackLayout();
                     var divTrainStations = new StackLayout();
@@ -143,7 +143,7 @@ namespace Dalnovia.Pages
                             grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
                             grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3.5, GridUnitType.Star) });
 
-                            divTrainDate = new StackLayout
+                            divFromTime = new StackLayout
                             {
                                 HorizontalOptions = LayoutOptions.Fill,
                                 Children =
@@ -157,7 +157,7 @@ namespace Dalnovia.Pages
                                     }
                                 }
                             };
-                            grid1.Children.Add(divTrainDate, 0, 0);
+                            grid1.Children.Add(divFromTime, 0, 0);
 
                             divTrainNo = new StackLayout
                             {
@@ -248,7 +248,7 @@ namespace Dalnovia.Pages
                             var divSeatName = new StackLayout();
                             var divPrice = new StackLayout();
                             var divSeats = new StackLayout();
-                            var divSecond = new StackLayout();
+                            var divBook = new StackLayout();
                             // Each ticket becomes one row of grid2: seat name, price, remaining
                             // seats and the booking button.
                             foreach (JObject Ticket in Item["tickets"])
@@ -328,7 +328,7 @@ namespace Dalnovia.Pages
                                         .Append("}");
                                     await Navigation.PushAsync(new TrainOrderBook(sb.ToString()));
                                 };
-                                divSecond = new StackLayout
+                                divBook = new StackLayout
                                 {
                                     HorizontalOptions = LayoutOptions.Center,
                                     HeightRequest = 20,
@@ -340,7 +340,7 @@ namespace Dalnovia.Pages
                                 grid2.Children.Add(divSeatName, 0, rows);
                                 grid2.Children.Add(divPrice, 1, rows);
                                 grid2.Children.Add(divSeats, 2, rows);
-                                grid2.Children.Add(divSecond, 3, rows);
+                                grid2.Children.Add(divBook, 3, rows);
                                 // The row counter places the next seat class on a new grid row,
                                 // and the Grid adds rows as children reference them.
                                 rows++;
@@ -429,7 +429,7 @@ namespace Dalnovia.Pages
                                 new Label {HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, FontSize = 12,Margin=new Thickness(0, 0, 0, 0), Text = "6-12点 " },
                                 (eighteenCheckBox=new CheckBox{IsChecked=(TrainTime.Contains("18")||string.IsNullOrEmpty(TrainTime)?true:false),HorizontalOptions=LayoutOptions.Start,Color=Color.FromHex("#FFC300"),Margin=new Thickness(0,0,0,0),WidthRequest=30,HeightRequest=30}),
                                 new Label {HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, FontSize = 12,Margin=new Thickness(0, 0, 0, 0), Text = "12-18点" },
-                                (twentyCheckBox=new CheckBox{IsChecked=(TrainTime.Contains("24")||string.IsNullOrEmpty(TrainTime)?true:false),HorizontalOptions=LayoutOptions.Start,Color=Color.FromHex("#FFC300"),Margin=new Thickness(0,0,0,0),WidthRequest=30,HeightRequest=30}),
+                                (twentyFourCheckBox=new CheckBox{IsChecked=(TrainTime.Contains("24")||string.IsNullOrEmpty(TrainTime)?true:false),HorizontalOptions=LayoutOptions.Start,Color=Color.FromHex("#FFC300"),Margin=new Thickness(0,0,0,0),WidthRequest=30,HeightRequest=30}),
                                 new Label {HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, FontSize = 12,Margin=new Thickness(0, 0, 0, 0), Text = "18-24点"       }
                         }
                     }
@@ -460,7 +460,7 @@ namespace Dalnovia.Pages
                         var trainTime = sixCheckBox.IsChecked ? "6," : "";
                         trainTime += twelveCheckBox.IsChecked ? "12," : "";
                         trainTime += eighteenCheckBox.IsChecked ? "18," : "";
-                        trainTime += twentyCheckBox.IsChecked ? "24," : "";
+                        trainTime += twentyFourCheckBox.IsChecked ? "24," : "";
                         trainTime = trainTime.TrimEnd(',');
                         // The current filters are rebuilt from the checkboxes, and the cached
                         // JsonData is passed along, so only the filter changes and the date stays
@@ -505,7 +505,7 @@ namespace Dalnovia.Pages
                 SearchStatus = true;
                 await SearchStart();
             };
-            twentyCheckBox.CheckedChanged += async (s, e) =>
+            twentyFourCheckBox.CheckedChanged += async (s, e) =>
             {
                 SearchStatus = true;
                 await SearchStart();

@@ -86,12 +86,12 @@ namespace Dalnovia.Pages
                 TextColor = Color.FromHex("#FFC300")
             };
 
-            TapGestureRecognizer tgrPobligo = new TapGestureRecognizer
+            TapGestureRecognizer selectGuestTap = new TapGestureRecognizer
             {
                 NumberOfTapsRequired = 1
             };
 
-            tgrPobligo.Tapped += async (object s, EventArgs e) =>
+            selectGuestTap.Tapped += async (object s, EventArgs e) =>
             {
                 using (var progress = UserDialogs.Instance.Loading("请稍后，数据加载中...", null, null, true, null))
                 {
@@ -104,7 +104,7 @@ namespace Dalnovia.Pages
                 }
             };
 
-            LabelGuestInfo.GestureRecognizers.Add(tgrPobligo);
+            LabelGuestInfo.GestureRecognizers.Add(selectGuestTap);
 
             StackLayout guestListStackLayout = new StackLayout();
 

@@ -28,7 +28,7 @@ namespace Dalnovia.Pages
 			JObject Request = (JObject)JsonConvert.DeserializeObject(RequestString);
             string url = ApiConfig.DalnoviaApiUrl;
             StringBuilder param = new StringBuilder();
-			string Haivana = "";
+			string ResultJson = "";
 			// The body starts with "=" followed by the JSON, so the service receives the JSON as
 			// the value of a form field with an empty name rather than as a raw JSON body.
 			param.Append("={");
@@ -42,10 +42,10 @@ namespace Dalnovia.Pages
             // must accept that form.
             param.Append("}");
             param.Append("}");
-            Haivana = Http.Post(url + "Train/OrderInfo", param.ToString());
+            ResultJson = Http.Post(url + "Train/OrderInfo", param.ToString());
 			// Every later read goes through Order["result"]; the layout assumes the call succeeded
 			// and returned that object with "Trips" and "Guests" arrays.
-			JObject Order = (JObject)JsonConvert.DeserializeObject(Haivana.ToString());
+			JObject Order = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
 
             //------------------------ 基本布局 ------------------------
             StackLayout PageStack = new StackLayout();

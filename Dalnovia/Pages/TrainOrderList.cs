@@ -29,7 +29,7 @@ namespace Dalnovia.Pages
             System.Text.StringBuilder RequestBuilder = new System.Text.StringBuilder();
             string DalnoviaApiUrl = ApiConfig.DalnoviaApiUrl;
             string Result = "";
-            string Source = "";
+            string AuditStaff = "";
             RequestBuilder.Append("={")
                 .Append("\"Channel\":\"" + Dalnovia.Initialization.UserPreferences.Get("ClientCode") + "\",")
                 .Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",")
@@ -76,7 +76,7 @@ namespace Dalnovia.Pages
             foreach (JObject Order in OrderList["result"]["Orders"])
             {
                 Guests.Clear();
-                Source = "";
+                AuditStaff = "";
                 StackLayout OrderLayout = new StackLayout
                 {
                     BackgroundColor = Color.FromHex("#FFFFFF"),
@@ -87,10 +87,10 @@ namespace Dalnovia.Pages
                     Guests.Append(Json.GetText(Guest["Name"]) + ";");
                     // Each traveller's AuditStaff is collected comma-separated, as TrainOrderInfo
                     // does, and passed to OrderStatus.
-                    Source += Json.GetText(Guest["AuditStaff"]) + ",";
+                    AuditStaff += Json.GetText(Guest["AuditStaff"]) + ",";
                 }
 
-                Source = Source.TrimEnd(',');
+                AuditStaff = AuditStaff.TrimEnd(',');
 
                 Label LabelGuest = new Label
                 {
@@ -117,11 +117,11 @@ namespace Dalnovia.Pages
                     HorizontalOptions = LayoutOptions.Start,
                     FontSize = 14,
                     TextColor = Color.FromHex("#FF4040"),
-                    Text = Common.Order.OrderStatus(Json.GetText(Order["TmcSource"]), Json.GetText(Order["TmcAuditStatus"]), Json.GetText(Order["TmcToOA"]), Source, Json.GetText(Order["StatusName"]), "train")
+                    Text = Common.Order.OrderStatus(Json.GetText(Order["TmcSource"]), Json.GetText(Order["TmcAuditStatus"]), Json.GetText(Order["TmcToOA"]), AuditStaff, Json.GetText(Order["StatusName"]), "train")
                 };
                 footerLayout.Children.Add(LabelStatus, 0, 0);
 
-                Label LabelTotame = new Label
+                Label LabelTotal = new Label
                 {
                     HorizontalOptions = LayoutOptions.End,
                     FontSize = 14,
@@ -129,7 +129,7 @@ namespace Dalnovia.Pages
                     TextColor = Color.FromHex("#FF6600"),
                     Text = "¥" + Json.GetText(Order["TotalSales"])
                 };
-                footerLayout.Children.Add(LabelTotame, 1, 0);
+                footerLayout.Children.Add(LabelTotal, 1, 0);
 
                 OrderLayout.Children.Add(footerLayout);
 

@@ -136,10 +136,10 @@ namespace Dalnovia.Pages
             Stack.Children.Add(GuestStackFame);
             #endregion
 
-            Button clickButton = new Button { BackgroundColor = Color.FromHex("#009933"), Margin = new Thickness(5, 0, 5, 0), TextColor = Color.FromHex("#FFFFFF"), FontSize = 16, FontAttributes = FontAttributes.Bold, Text = "立即退出" };
+            Button quitButton = new Button { BackgroundColor = Color.FromHex("#009933"), Margin = new Thickness(5, 0, 5, 0), TextColor = Color.FromHex("#FFFFFF"), FontSize = 16, FontAttributes = FontAttributes.Bold, Text = "立即退出" };
             // Logging out deletes every stored client and contact key listed here. Any new
             // per-user key must be added to this list or it will survive into the next login.
-            clickButton.Clicked += (s, e) =>
+            quitButton.Clicked += (s, e) =>
             {
                 Dalnovia.Initialization.UserPreferences.Delete("ClientCode");
                 Dalnovia.Initialization.UserPreferences.Delete("ClientClientCode");
@@ -153,7 +153,7 @@ namespace Dalnovia.Pages
                 // navigation stack, so Back cannot return to pages from the logged-out session.
                 Application.Current.MainPage = new NavigationPage(new Login());
             };
-            Stack.Children.Add(clickButton);
+            Stack.Children.Add(quitButton);
             Content = new ScrollView
             {
                 Content = Stack
