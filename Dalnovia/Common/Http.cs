@@ -27,7 +27,6 @@ namespace Dalnovia.Common
                 {
                     byte[] sendData = Encoding.UTF8.GetBytes(ParamData);
                     HttpWebRequest HttpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(Url));
-                    Encoding myEncoding = Encoding.UTF8;
                     HttpWebRequest.Method = "POST";
                     HttpWebRequest.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
                     HttpWebRequest.Timeout = 6000000;

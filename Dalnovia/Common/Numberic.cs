@@ -17,7 +17,7 @@ namespace Dalnovia.Common
             bool result;
             try
             {
-                var num = double.Parse(myNumber);
+                double.Parse(myNumber);
                 result = true;
             }
             catch
@@ -37,11 +37,11 @@ namespace Dalnovia.Common
         {
             try
             {
-                return IsNumberic(myNumber.Trim()) ? Convert.ToInt32(myNumber) : Convert.ToInt32(myDefault);
+                return IsNumberic(myNumber.Trim()) ? Convert.ToInt32(myNumber) : myDefault;
             }
             catch
             {
-                return Convert.ToInt32(myDefault);
+                return myDefault;
             }
         }
 
@@ -55,11 +55,11 @@ namespace Dalnovia.Common
         {
             try
             {
-                return IsNumberic(myNumber.Trim()) ? Convert.ToDecimal(myNumber) : Convert.ToDecimal(myDefault);
+                return IsNumberic(myNumber.Trim()) ? Convert.ToDecimal(myNumber) : myDefault;
             }
             catch
             {
-                return Convert.ToDecimal(myDefault);
+                return myDefault;
             }
         }
 

@@ -69,7 +69,7 @@ namespace Dalnovia.Common
             string responseString = Http.Post(url + "Client/ClientInfo", strJson.ToString());
             // The response must be a JSON object holding result.ClientKeFu.Name; if result or
             // ClientKeFu is missing, the lookup on the next request throws.
-            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString.ToString());
+            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString);
 
             // The builder is cleared so the notice body does not carry the lookup request in front
             // of it.
@@ -118,7 +118,7 @@ namespace Dalnovia.Common
             // The same client info lookup as OrderSend; it supplies the customer service name used
             // as RemindName.
             string responseString = Http.Post(url + "Client/ClientInfo", strJson.ToString());
-            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString.ToString());
+            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString);
 
             // Clearing is required; otherwise the notice would be appended after the lookup body.
             strJson.Clear();
@@ -164,7 +164,7 @@ namespace Dalnovia.Common
 
             // The lookup runs before the notice because RemindName depends on its response.
             string responseString = Http.Post(url + "Client/ClientInfo", strJson.ToString());
-            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString.ToString());
+            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString);
 
             strJson.Clear();
             strJson.Append("={")
@@ -211,7 +211,7 @@ namespace Dalnovia.Common
             // Each refund makes two calls in order, the client lookup and then the notice; a
             // failure in the first means no notice is sent.
             string responseString = Http.Post(url + "Client/ClientInfo", strJson.ToString());
-            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString.ToString());
+            JObject ja = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(responseString);
 
             strJson.Clear();
             strJson.Append("={")

@@ -28,11 +28,11 @@ namespace Dalnovia.Pages
         {
             // Every switch of tab or letter creates a new picker from a rebuilt request string, so
             // this parse runs again each time.
-            JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString.ToString());
+            JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString);
             // The whole city list for the chosen country is loaded here, synchronously, while the
             // page is being built.
             string CityString = Common.Flight.GetCityList(Json.GetText(RequestJson["Request"]["Country"]));
-            JObject CityJson = (JObject)JsonConvert.DeserializeObject(CityString.ToString());            
+            JObject CityJson = (JObject)JsonConvert.DeserializeObject(CityString);            
             string CityKey = Json.GetText(RequestJson["Request"]["Key"]);
             // An empty Key means the hot-city view. Any other key is uppercased so it compares
             // directly with the uppercased "acronym" values and the sidebar letters.

@@ -15,7 +15,7 @@ namespace Dalnovia.Pages
             Title = "日期选择";
             // The request must carry Request.Page and Request.Object. Object is echoed back
             // unchanged so the caller can tell which field asked.
-            JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString.ToString());
+            JObject RequestJson = (JObject)JsonConvert.DeserializeObject(RequestString);
             StackLayout content = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.Fill,
@@ -127,7 +127,7 @@ namespace Dalnovia.Pages
                                 // The date goes back as JSON in the form
                                 // {"Response":{"Value":"yyyy-MM-dd","Object":...}}. The caller is
                                 // expected to read it from BindingContext.
-                                Page.BindingContext = new Common.Response() {Value = "{\"Response\":{\"Value\":\"" + dayLabel.ClassId.ToString() + "\",\"Object\":\"" + Common.Json.GetText(RequestJson["Request"]["Object"]) + "\"}}" };
+                                Page.BindingContext = new Common.Response() {Value = "{\"Response\":{\"Value\":\"" + dayLabel.ClassId + "\",\"Object\":\"" + Common.Json.GetText(RequestJson["Request"]["Object"]) + "\"}}" };
 
                             }
                             await Navigation.PopAsync();

@@ -92,7 +92,7 @@ namespace Dalnovia.Pages
             // The request runs synchronously in the constructor, so the page cannot be built until
             // the service replies. A reply without result.Contacts lists no one.
             string GetResultString = Http.Post(ApiUrl + "Client/ContactList", ComB.ToString());
-            JObject GetResultJson = (JObject)JsonConvert.DeserializeObject(GetResultString.ToString());
+            JObject GetResultJson = (JObject)JsonConvert.DeserializeObject(GetResultString);
 
             // These are replaced per contact inside the loop; the first instances are never added
             // to the page.

@@ -477,7 +477,7 @@ namespace Dalnovia.Pages
                 HasShadow = false,
                 Margin = new Thickness(3, 3, 3, 3),
                 Padding = new Thickness(3,3,3,3),
-                CornerRadius=(float)2,
+                CornerRadius=2,
                 Content = stackLayout,
             };
             // The frame is wrapped in a ScrollView so the form can still be reached on short

@@ -71,7 +71,7 @@ namespace Dalnovia.Pages
                 // Client details are only fetched when the search succeeded, because they are
                 // needed only for the markup added to displayed fares.
                 string ClientData = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", ClientRequest.ToString());
-                JObject Client = JsonConvert.DeserializeObject(ClientData.ToString()) as JObject;
+                JObject Client = JsonConvert.DeserializeObject(ClientData) as JObject;
 
                 StackLayout SegmentStackLayout;
                 Label DepartureTimeLabel;

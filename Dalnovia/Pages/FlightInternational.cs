@@ -69,7 +69,7 @@ namespace Dalnovia.Pages
                 .Append("}")
                 .Append("}");
                 string GetClient = Common.Http.Post(Common.ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", Api.ToString());
-                JObject Client = (JObject)JsonConvert.DeserializeObject(GetClient.ToString());
+                JObject Client = (JObject)JsonConvert.DeserializeObject(GetClient);
 
                 StringBuilder Order = new StringBuilder();
                 StringBuilder OrderPrice = new StringBuilder();
@@ -216,9 +216,9 @@ namespace Dalnovia.Pages
                                 var detailduration = Common.Json.GetText(trip["duration"]);
                                 string hh = "0"; string mi = "0";
                                 int hour = 0; int minutess = 0;
-                                if (detailduration.Contains("小时")) hh = Regex.Split(detailduration, "小时", RegexOptions.IgnoreCase)[0].ToString().Trim();
-                                if (detailduration.Contains("分钟")) mi = Regex.Split(detailduration, "分钟", RegexOptions.IgnoreCase)[0].ToString().Trim();
-                                if (mi.Contains("小时")) mi = Regex.Split(mi, "小时", RegexOptions.IgnoreCase)[1].ToString().Trim();
+                                if (detailduration.Contains("小时")) hh = Regex.Split(detailduration, "小时", RegexOptions.IgnoreCase)[0].Trim();
+                                if (detailduration.Contains("分钟")) mi = Regex.Split(detailduration, "分钟", RegexOptions.IgnoreCase)[0].Trim();
+                                if (mi.Contains("小时")) mi = Regex.Split(mi, "小时", RegexOptions.IgnoreCase)[1].Trim();
                                 hour = Convert.ToInt32(Common.Numberic.IsNumberic(hh) ? hh : "0");
                                 minutess = Convert.ToInt32(Common.Numberic.IsNumberic(mi) ? mi : "0");
 

@@ -29,7 +29,7 @@ namespace Dalnovia.Pages
             var rest = Http.Get(baseUrl.Replace("api/", "") + "Notice.json");
             // A body that is not a JSON object reads as an empty one; a failed request shows its
             // message.
-            JObject result = JsonConvert.DeserializeObject(rest.ToString()) as JObject ?? new JObject();
+            JObject result = JsonConvert.DeserializeObject(rest) as JObject ?? new JObject();
 
 
             var stack = new StackLayout { BackgroundColor = Color.FromHex("#FFFFFF") };

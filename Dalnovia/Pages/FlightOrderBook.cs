@@ -238,7 +238,7 @@ namespace Dalnovia.Pages
                 // the request string this page was built from. Both are placed into the document
                 // unchanged, so each must already be valid JSON.
                 string OrderJson = "{\"orders\":" + AirInfo + ",\"guest\":" + GuestInfo + "}";
-                JObject OrderNew = (JObject)JsonConvert.DeserializeObject(OrderJson.ToString());
+                JObject OrderNew = (JObject)JsonConvert.DeserializeObject(OrderJson);
 
                 string ApiUrl = ApiConfig.DalnoviaApiUrl;
                 decimal TotalTax = 0;
@@ -262,7 +262,7 @@ namespace Dalnovia.Pages
                 // returns. Client and Contact must return a "result" object, or the indexers below
                 // fail.
                 string ResultJson = Http.Post(ApiUrl + "Client/ClientInfo", ParJson.ToString());
-                JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                 ParJson.Clear();
                 ParJson.Append("={")
@@ -274,7 +274,7 @@ namespace Dalnovia.Pages
                 .Append("}")
                 .Append("}");
                 ResultJson = Http.Post(ApiUrl + "Client/ContactInfo", ParJson.ToString());
-                JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
 
 
@@ -443,7 +443,7 @@ namespace Dalnovia.Pages
                 // the outcome.
                 ResultJson = Http.Post(ApiUrl + "Flight/OrderInsert", RequestOrderJson.ToString());
 
-                JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                 await DisplayAlert("系统提醒", Result["message"].ToString(), "确定");
 
@@ -480,7 +480,6 @@ namespace Dalnovia.Pages
                     // stays empty, which blocks submission.
                     if (string.IsNullOrEmpty(Json.GetText(objResponse["Response"]["Object"])) == false)
                     {
-                        StackLayout GuestInfoStackLayout = new StackLayout();
                         //清理内容
                         guestListStackLayout.Children.Clear();
                         // This stores the guest array as text, which is what the submit handler
@@ -508,11 +507,10 @@ namespace Dalnovia.Pages
 
                              }
                             };
-                            GuestInfoStackLayout = GuestInfoStack;
                             // Each listed guest adds one fare plus its two taxes, so the shown
                             // total grows in step with the number of guests.
                             TotalPrice += (Price + fueltax + airporttax);
-                            guestListStackLayout.Children.Add(GuestInfoStackLayout);
+                            guestListStackLayout.Children.Add(GuestInfoStack);
                         }
                     }
 

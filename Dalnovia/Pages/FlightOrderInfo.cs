@@ -60,7 +60,7 @@ namespace Dalnovia.Pages
                 // member holding Trips, Guests and the status fields.
                 ResultJson = Http.Post(InitUrl + "Flight/OrderInfo", Json.ToString());
 
-                var Order = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                var Order = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                 StackLayout BigLayout = new StackLayout();
 

@@ -34,7 +34,7 @@ namespace Dalnovia.Pages
             StringBuilder ParJson = new StringBuilder();
             ParJson.Append("={").Append("\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\",").Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",").Append("\"Condition\":{").Append("\"ClientCode\":\"" + UserPreferences.Get("ClientClientCode") + "\"").Append("}").Append("}");
             string ResultJson = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", ParJson.ToString());
-            JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+            JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
             content.Children.Add(new StackLayout{HorizontalOptions = LayoutOptions.Fill, Padding = new Thickness(0, 0, 0, 0), Margin=new Thickness(0, 0, 0, 0), Children = { new Image {HorizontalOptions = LayoutOptions.Fill, Aspect = Aspect.Fill, Source = ImageSource.FromResource("Dalnovia.Resource.maintop.png")} } });
             //}   头部结束
@@ -186,7 +186,7 @@ namespace Dalnovia.Pages
 
                 StringBuilder ParJson = new StringBuilder();
                 ParJson.Append("={").Append("\"Channel\":\"" + UserPreferences.Get("ClientCode") + "\",").Append("\"Password\":\"" + ApiConfig.DalnoviaPassword + "\",").Append("\"Condition\":{").Append("\"RemindCode\":\"" + RemindCode + "\", ").Append("\"Status\":\"1\"").Append("}").Append("}");
-                string ResultJson = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ContactUpdateRemindStatus", ParJson.ToString());
+                Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ContactUpdateRemindStatus", ParJson.ToString());
         
                 switch (RemindOrderType.ToLower()){
                     case "flightorder": await Navigation.PushAsync(new FlightOrderInfo("{\"Request\":{\"OrderCode\":\"" + RemindOrderCode+ "\"}}")); break;

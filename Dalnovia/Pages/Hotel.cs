@@ -142,7 +142,7 @@ namespace Dalnovia.Pages
 
             async void EventHandlerHotelCity(object s, EventArgs e)
             {
-                using (var _UserDialog = Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
+                using (Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
                 {
                     // The short delay lets the loading dialog show before navigation starts. The
                     // using block closes the dialog once PushAsync finishes.
@@ -221,7 +221,7 @@ namespace Dalnovia.Pages
 
             async void EventHandlerStartDate(object s, EventArgs e)
             {
-                using (var _UserDialog = Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
+                using (Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
                 {
                     await Task.Delay(100);
                     // Sends the current check-in text as the starting value. The Object name
@@ -269,7 +269,7 @@ namespace Dalnovia.Pages
 
             async void EventHandlerEndDate(object s, EventArgs e)
             {
-                using (var _UserDialog = Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
+                using (Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
                 {
                     await Task.Delay(100);
                     // Same as check-in, but the Object name "EndDate" routes the picked date to
@@ -587,7 +587,7 @@ namespace Dalnovia.Pages
 
             hotelSearchButton.Clicked += async (s, e) =>
             {
-                using (var _UserDialog = Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
+                using (Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
                 {
                     await Task.Delay(100);
                     // Builds the search request by joining strings. Every field is a quoted string
@@ -657,7 +657,7 @@ namespace Dalnovia.Pages
         /// </summary>
         private async void OnNotesLabelTapped(object s, EventArgs e)
         {
-            using (var _UserDialog = Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
+            using (Acr.UserDialogs.UserDialogs.Instance.Loading("请稍后，数据加载中..."))
             {
                 await Task.Delay(100);
                 await Navigation.PushAsync(new HotelNotice());

@@ -41,7 +41,7 @@ namespace Dalnovia.Pages
 
 			JObject jhotel = (JObject)JsonConvert.DeserializeObject(GetResult);
 			// 房间数
-			int RoomNumber = (int)Numberic.ConvertToInt32(Json.GetText(RequestJson["RoomNumber"]), 1);
+			int RoomNumber = Numberic.ConvertToInt32(Json.GetText(RequestJson["RoomNumber"]), 1);
 
 			// 主布局
 			StackLayout layout = new StackLayout();
@@ -72,7 +72,7 @@ namespace Dalnovia.Pages
 				// Client info is fetched only on the success path. Its HotelAddPrice markup is
 				// applied to every nightly price below.
 				String GetClient = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", Condition.ToString());
-				JObject clientinfo = (JObject)JsonConvert.DeserializeObject(GetClient.ToString());
+				JObject clientinfo = (JObject)JsonConvert.DeserializeObject(GetClient);
 
 				// An empty hotelinfo list shows the same no-data message as a failed code.
 				if (jhotel["result"]["hotelinfo"].Count() > 0)

@@ -56,7 +56,7 @@ namespace Dalnovia.Pages
                         .Append("}")
                         .Append("}");
                     string ClientInfoHtml = Http.Post(ApiConfig.DalnoviaApiUrl + "Client/ClientInfo", ClientInfoJson.ToString());
-                    JObject ClientInfoResultJson = (JObject)JsonConvert.DeserializeObject(ClientInfoHtml.ToString());
+                    JObject ClientInfoResultJson = (JObject)JsonConvert.DeserializeObject(ClientInfoHtml);
                     #endregion
 
                     TotalPage = ResultJson["result"]["total"].GetText().ConvertToInt32(1);

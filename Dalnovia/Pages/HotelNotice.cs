@@ -41,7 +41,7 @@ namespace Dalnovia.Pages
             string Notice = Http.Get(apiUrl.Replace("api/", "") + "Notice.json");
             // Runs synchronously in the constructor, so the page blocks until the notice arrives.
             // A body that is not a JSON object reads as an empty one; a failed request shows its message.
-            JObject Json = JsonConvert.DeserializeObject(Notice.ToString()) as JObject ?? new JObject();
+            JObject Json = JsonConvert.DeserializeObject(Notice) as JObject ?? new JObject();
 
             StackLayout NoticeCont = new StackLayout { BackgroundColor = Color.FromHex("#FFFFFF") };
             StackLayout NoticeHotel = new StackLayout

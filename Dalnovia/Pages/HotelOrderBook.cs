@@ -211,9 +211,9 @@ namespace Dalnovia.Pages
                 }
                 else
                 {
-                    string OrderJson = string.Concat("{\"hotel\":", HotelInfo.ToString(), ",\"guest\":", GuestInfo, "}");
+                    string OrderJson = string.Concat("{\"hotel\":", HotelInfo, ",\"guest\":", GuestInfo, "}");
 
-                    JObject OrderNew = (JObject)JsonConvert.DeserializeObject(OrderJson.ToString());
+                    JObject OrderNew = (JObject)JsonConvert.DeserializeObject(OrderJson);
 
                     string ApiUrl = Common.ApiConfig.DalnoviaApiUrl;
 
@@ -258,7 +258,7 @@ namespace Dalnovia.Pages
 
                     string ResultJson = Common.Http.Post(string.Concat(ApiUrl, "Client/ClientInfo"), ParJson.ToString());
 
-                    JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                    JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
 
 
@@ -273,7 +273,7 @@ namespace Dalnovia.Pages
 
                     ResultJson = Common.Http.Post(string.Concat(ApiUrl, "Client/ContactInfo"), ParJson.ToString());
 
-                    JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                    JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                     #endregion
 
@@ -287,7 +287,7 @@ namespace Dalnovia.Pages
 
                     ResultJson = Common.Http.Post(string.Concat(ApiUrl, "Hotel/OrderInsert"), RequestOrderJson.ToString());
 
-                    JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                    JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                     await DisplayAlert("系统提醒", Common.Json.GetText(Result["message"]), "确定");
 

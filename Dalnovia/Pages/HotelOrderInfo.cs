@@ -34,7 +34,7 @@ namespace Dalnovia.Pages {
 						 .Append("}")
 						 .Append("}");
 			Response = Http.Post(ApiUrl+"Hotel/OrderInfo",RequestBuiler.ToString());
-			JObject Order = JsonConvert.DeserializeObject(Response.ToString()) as JObject;
+			JObject Order = JsonConvert.DeserializeObject(Response) as JObject;
 			//列表
 			StackLayout OrderListView = new StackLayout();
 			StackLayout RoomListView = new StackLayout();
@@ -47,8 +47,7 @@ namespace Dalnovia.Pages {
 				Room.Children.Add(new Label {FontSize=14,TextColor=Color.FromHex("#666666"),Text=Json.GetText(Row["RoomName"])+" 共"+Json.GetText(Row["Count"])+"间"});
 				Room.Children.Add(new Label {FontSize=14,TextColor=Color.FromHex("#666666"),Text="入住期间:"+Json.GetText(Row["StartDate"])+"至"+Json.GetText(Row["EndDate"])});
 				Room.Children.Add(new Label {FontSize=14,TextColor=Color.FromHex("#666666"),Text="入住人:"+Json.GetText(Row["Person"])});
-				StackLayout Panel = Room;
-				RoomListView.Children.Add(Panel);
+				RoomListView.Children.Add(Room);
 				// Each room adds its approver, so the list keeps one entry per room in room order,
 				// duplicates included. Two rooms approved by Wang give "Wang,Wang,".
 				ApprovalStaff += Json.GetText(Row["AuditStaff"]) + ",";

@@ -49,7 +49,7 @@ namespace Dalnovia.Pages
             clientInfo = Common.Http.Post(url + "Client/ClientInfo", postData.ToString());
             // Throws if the response is not a JSON object; the ClientShortName read below assumes
             // a "result" object is present.
-            JObject clientLists = (JObject) JsonConvert.DeserializeObject(clientInfo.ToString());
+            JObject clientLists = (JObject) JsonConvert.DeserializeObject(clientInfo);
             /** 获取待审核列表 **/
             postData.Clear();
             // PageNumber 10 is the page size and matches the "ten at a time" listing; the value 99
@@ -75,7 +75,6 @@ namespace Dalnovia.Pages
             JObject listsInfo = (JObject) JsonConvert.DeserializeObject(clientInfo);
             /** 前端页面 **/
             StackLayout orderView = new StackLayout();
-            StringBuilder roomName = new StringBuilder();
             StackLayout roomView = new StackLayout();
             // When TotalPage is missing or unparsable it becomes 1, which disables the next button
             // below.

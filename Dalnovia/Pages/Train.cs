@@ -23,7 +23,7 @@ namespace Dalnovia.Pages
             BackgroundImageSource = ImageSource.FromResource("Dalnovia.Resource.trainbg.png");
             StackLayout myStackLayout = new StackLayout
             {
-                BackgroundColor = (Color)Color.FromHex("#FFFFFF"),
+                BackgroundColor = Color.FromHex("#FFFFFF"),
             };
             //第一行
             Grid tTypeGrid = new Grid
@@ -51,11 +51,11 @@ namespace Dalnovia.Pages
             // white inner layout, this draws an underline beneath the "国内" tab.
             StackLayout slTtypeGridWithBorder = new StackLayout
             {
-                BackgroundColor = (Color)Color.FromHex("#FFC300"),
+                BackgroundColor = Color.FromHex("#FFC300"),
                 Padding = new Thickness(0, 0, 0, 1),
                 Children = {
                     new StackLayout{
-                        BackgroundColor = (Color)Color.FromHex("#FFFFFF"),
+                        BackgroundColor = Color.FromHex("#FFFFFF"),
                         Padding = new Thickness(0, 0, 0, 0),
                         HorizontalOptions = LayoutOptions.Fill,
                         Children = {trainItemBtn}
@@ -70,7 +70,7 @@ namespace Dalnovia.Pages
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 RowSpacing = 0,
-                BackgroundColor = (Color)Color.FromHex("#FFFFFF"),
+                BackgroundColor = Color.FromHex("#FFFFFF"),
                 Padding = new Thickness(0, 0, 0, 0),
                 ColumnDefinitions =
                         {
@@ -196,7 +196,7 @@ namespace Dalnovia.Pages
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 Padding = new Thickness(0, 0, 0, 0.5),
-                BackgroundColor = (Color)Color.FromHex("#EEEEEE"),
+                BackgroundColor = Color.FromHex("#EEEEEE"),
                 Margin = new Thickness(0, 0, 0, 3),
                 Children = {
                         RowTwoGrid
@@ -209,7 +209,7 @@ namespace Dalnovia.Pages
             {
                 HorizontalOptions = LayoutOptions.Fill,
                 RowSpacing = 0,
-                BackgroundColor = (Color)Color.FromHex("#FFFFFF"),
+                BackgroundColor = Color.FromHex("#FFFFFF"),
                 Padding = new Thickness(0, 0, 0, 0),
                 ColumnDefinitions =
                         {
@@ -292,7 +292,7 @@ namespace Dalnovia.Pages
             {
                 Padding = new Thickness(0, 0, 0, 0.5),
                 HorizontalOptions = LayoutOptions.Fill,
-                BackgroundColor = (Color)Color.FromHex("#EEEEEE"),
+                BackgroundColor = Color.FromHex("#EEEEEE"),
                 Margin = new Thickness(0, 0, 0, 3),
                 Children = {
                         StartDateGrid
@@ -487,7 +487,7 @@ namespace Dalnovia.Pages
                     // {"Response":{"Object":...,"Value":...}}. The indexers assume both keys
                     // exist. A missing "Response" or "Object" key makes the chained indexing throw
                     // inside the Appearing handler.
-                    JObject objResponse = (JObject)JsonConvert.DeserializeObject(((Response)(this.BindingContext)).Value.ToString());
+                    JObject objResponse = (JObject)JsonConvert.DeserializeObject(((Response)(this.BindingContext)).Value);
                     if (!string.IsNullOrEmpty(objResponse["Response"]["Object"].ToString()))
                     {
                         // The match ignores case, so "StartCity", "startcity" and "STARTCITY" all

@@ -45,7 +45,7 @@ namespace Dalnovia.Pages
             {
                 // RequestString carries StartDate, StartCity, EndCity, TrainType and TrainTime.
                 // Missing fields come back through Json.GetText.
-                var RequestJson = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(RequestString) as JObject;
+                var RequestJson = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(RequestString);
                 var ApiUrl = ApiConfig.ApiUrl + "train/";
 
                 StartDate = Json.GetText(RequestJson["StartDate"]);
@@ -72,7 +72,7 @@ namespace Dalnovia.Pages
 
                     JsonData = Http.Get(ApiUrl + TrainJosn);
                 }
-                var JosnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(JsonData) as JObject;
+                var JosnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(JsonData);
 
                 // Only a code of "1" counts as success; anything else shows the server message in
                 // place of the list.
@@ -95,7 +95,7 @@ namespace Dalnovia.Pages
                     // Client info is requested only when trains were found. Its
                     // result.TrainAddPrice supplies the markup applied to every seat price below.
                     var ClientString = Http.Post(ApiUrl2 + "Client/ClientInfo", sb.ToString());
-                    var Client = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(ClientString.ToString()) as JObject;
+                    var Client = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(ClientString);
 
                     var divFromTime = new StackLayout();
                     var divTrainNo = new StackLayout();

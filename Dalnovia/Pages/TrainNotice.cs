@@ -24,7 +24,7 @@ namespace Dalnovia.Pages
             var Notice = Common.Http.Get(apiurl.Replace("api/", "") + "Notice.json");
             // A body that is not a JSON object reads as an empty one; a failed request shows its
             // message.
-            Newtonsoft.Json.Linq.JObject result = Newtonsoft.Json.JsonConvert.DeserializeObject(Notice.ToString()) as Newtonsoft.Json.Linq.JObject ?? new Newtonsoft.Json.Linq.JObject();
+            Newtonsoft.Json.Linq.JObject result = Newtonsoft.Json.JsonConvert.DeserializeObject(Notice) as Newtonsoft.Json.Linq.JObject ?? new Newtonsoft.Json.Linq.JObject();
             StackLayout itemStack = new StackLayout { BackgroundColor = Color.FromHex("#FFFFFF") };
             var NoticeTrain = new StackLayout()
             {

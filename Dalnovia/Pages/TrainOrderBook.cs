@@ -60,18 +60,16 @@ namespace Dalnovia.Pages
                 Text = Common.Json.GetText(RequestJson["trainno"]) + "  " + Common.Json.GetText(RequestJson["seatname"]) + "   ¥" + Common.Json.GetText(RequestJson["price"])
             });
 
-            // One variable is reused for each framed section. Each TrainFrame is added to the
-            // container before it is reassigned, so the three frames stay in order: train,
+            // TrainFrame is reused for each framed section. Each frame is added to the container
+            // before the variable is reassigned, so the three frames stay in order: train,
             // passengers, total.
-            StackLayout traninfoStackLayout = tsl;
-
             Frame TrainFrame = new Frame
             {
                 Margin = new Thickness(3, 3, 3, 3),
                 HasShadow = false,
                 Padding = new Thickness(5, 5, 5, 5),
                 CornerRadius = 2,
-                Content = traninfoStackLayout
+                Content = tsl
             };
 
             container.Children.Add(TrainFrame);
@@ -93,7 +91,7 @@ namespace Dalnovia.Pages
 
             selectGuestTap.Tapped += async (object s, EventArgs e) =>
             {
-                using (var progress = UserDialogs.Instance.Loading("请稍后，数据加载中...", null, null, true, null))
+                using (UserDialogs.Instance.Loading("请稍后，数据加载中...", null, null, true, null))
                 {
                     // The short delay gives the loading dialog a chance to show before the picker
                     // page is pushed. The dialog closes when the using block ends.
@@ -133,15 +131,13 @@ namespace Dalnovia.Pages
                 }
             };
 
-            traninfoStackLayout = guestInfoStackLayout;
-
             TrainFrame = new Frame
             {
                 Margin = new Thickness(3, 3, 3, 3),
                 HasShadow = false,
                 Padding = new Thickness(3, 3, 3, 3),
                 CornerRadius = 2,
-                Content = traninfoStackLayout
+                Content = guestInfoStackLayout
             };
 
             container.Children.Add(TrainFrame);
@@ -175,15 +171,13 @@ namespace Dalnovia.Pages
                 }
             };
 
-            traninfoStackLayout = bookTrainStackLayout;
-
             TrainFrame = new Frame
             {
                 Margin = new Thickness(3, 3, 3, 3),
                 HasShadow = false,
                 Padding = new Thickness(3, 3, 3, 3),
                 CornerRadius = 2,
-                Content = traninfoStackLayout
+                Content = bookTrainStackLayout
             };
 
             container.Children.Add(TrainFrame);
@@ -212,7 +206,7 @@ namespace Dalnovia.Pages
                 // GuestInfo gives one object whose "train" and "guest" members are read below.
                 // Both parts must be valid JSON, or the cast on the next line fails.
                 string OrderJson = "{\"train\":" + TrainInfo + ",\"guest\":" + GuestInfo + "}";
-                JObject OrderNew = (JObject)JsonConvert.DeserializeObject(OrderJson.ToString());
+                JObject OrderNew = (JObject)JsonConvert.DeserializeObject(OrderJson);
 
                 var _apiurl = Common.ApiConfig.DalnoviaApiUrl;
                 var body = new StringBuilder();
@@ -235,7 +229,7 @@ namespace Dalnovia.Pages
                 // The three posts run in sequence. The client and contact results must both be
                 // parsed before the order body can be built from their "result" fields.
                 string ResultJson = Common.Http.Post(_apiurl + "Client/ClientInfo", body.ToString());
-               JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+               JObject Client = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                 body.Clear();
                 body.Append("={")
@@ -247,7 +241,7 @@ namespace Dalnovia.Pages
                       .Append("}")
                       .Append("}");
                 ResultJson = Common.Http.Post(_apiurl + "Client/ContactInfo", body.ToString());
-                JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                 StringBuilder RequestOrderJson = new StringBuilder();
                 RequestOrderJson
@@ -337,7 +331,7 @@ namespace Dalnovia.Pages
 
                 ResultJson = Common.Http.Post(_apiurl + "Train/OrderInsert", RequestOrderJson.ToString());
 
-                JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                JObject Result = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                 // The server message is always shown first. Only the success code "0" opens the
                 // order list.
@@ -379,7 +373,6 @@ namespace Dalnovia.Pages
                     // until guests are picked again.
                     if (string.IsNullOrEmpty(Common.Json.GetText(rjson["Response"]["Object"])) == false)
                     {
-                        StackLayout guestStackLayout = new StackLayout();
                         guestListStackLayout.Children.Clear();
                         // GuestInfo keeps the raw JSON text of the Value array. The submit handler
                         // splices it verbatim into the order JSON and checks it for "name", so it
@@ -417,14 +410,12 @@ namespace Dalnovia.Pages
                                 }
                             };
 
-                            guestStackLayout = tmpguestStackLayout;
-
                             // The shown total is the fare times the guest count. For example, 3
                             // guests at 120 gives ¥360.00. Price is 0 when the request's price
                             // cannot be converted, which makes the total 0 as well.
                             _price += Price;
 
-                            guestListStackLayout.Children.Add(guestStackLayout);
+                            guestListStackLayout.Children.Add(tmpguestStackLayout);
 
                         }
                     }
@@ -455,7 +446,7 @@ namespace Dalnovia.Pages
         /// </summary>
         private async void OnSelectGuestTapped(object s, EventArgs e)
         {
-            using (var progress = UserDialogs.Instance.Loading("请稍后，数据加载中...", null, null, true, null))
+            using (UserDialogs.Instance.Loading("请稍后，数据加载中...", null, null, true, null))
             {
                 await Task.Delay(100);
                 await this.Navigation.PushAsync(new Pages.DalnoviaGuestPicker("{\"page\":\"1\",\"choice\":\"1\",\"Request\":{\"Value\":\"" + this.ClassId + "\",\"Object\":\"Guest\",\"Page\":\"Train\"}}"));

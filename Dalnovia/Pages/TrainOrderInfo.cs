@@ -45,7 +45,7 @@ namespace Dalnovia.Pages
             ResultJson = Http.Post(url + "Train/OrderInfo", param.ToString());
 			// Every later read goes through Order["result"]; the layout assumes the call succeeded
 			// and returned that object with "Trips" and "Guests" arrays.
-			JObject Order = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+			JObject Order = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
             //------------------------ 基本布局 ------------------------
             StackLayout PageStack = new StackLayout();

@@ -39,7 +39,7 @@ namespace Dalnovia.Pages
                 // The request is posted synchronously inside the constructor, so the page is not
                 // built until the contact record has been read.
                 ResultJson = Common.Http.Post(ApiUrl + "Client/ContactInfo", ParJson.ToString());
-                JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson.ToString());
+                JObject Contact = (JObject)JsonConvert.DeserializeObject(ResultJson);
 
                 string ContactName = "";
                 string ContactMobile1 = "";
@@ -414,7 +414,7 @@ namespace Dalnovia.Pages
                 };
                 // The grid and button are wrapped in a ScrollView, so the nine rows can scroll on
                 // short screens.
-                Content = new ScrollView() { Content = new Frame { Margin = new Thickness(3d, 3d, 3d, 3d), Padding = new Thickness(0d, 3d, 3d, 3d), HasShadow = false, CornerRadius = Convert.ToInt32(2), Content = main } };
+                Content = new ScrollView() { Content = new Frame { Margin = new Thickness(3d, 3d, 3d, 3d), Padding = new Thickness(0d, 3d, 3d, 3d), HasShadow = false, CornerRadius = 2, Content = main } };
             }
         }
 
