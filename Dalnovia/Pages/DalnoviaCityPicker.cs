@@ -226,7 +226,7 @@ namespace Dalnovia.Pages
                 TextColor = Color.FromHex("#FF571A")
             };
             // The outer layout's one-unit bottom padding and its background colour show as an
-            // underline under the tab. The block at the end recolours this wrapper, not the
+            // underline under the tab. The block at the end recolours this wrapper and the
             // button.
             CountryGrid.Children.Add(new StackLayout{
                 Padding = new Thickness(0, 0, 0, 1),                

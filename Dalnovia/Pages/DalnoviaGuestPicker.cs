@@ -20,7 +20,7 @@ namespace Dalnovia.Pages
     {
         public DalnoviaGuestPicker(string RequestString)
         {
-            // Runs before any request so the stored ClientCode values it relies on are in place.
+            // Runs before any request.
             Common.Login.CheckLogin();
 
             string GuestVal = null;

@@ -364,9 +364,8 @@ namespace Dalnovia.Pages
 				using (UserDialogs.Instance.Loading("请稍后，数据加载中...", null, null, true))
 				{
 					await System.Threading.Tasks.Task.Delay(100);
-                    // The current label text is passed as Value so the picker opens on the date
-                    // now shown. Object "StartDate" routes the result back in the Appearing
-                    // handler.
+                    // The current label text is passed as Value. Object "StartDate" routes the
+                    // result back in the Appearing handler.
                     await Navigation.PushAsync(new DalnoviaDatePicker("{\"Request\":{\"Value\":\"" + StartDate.Text + "\",\"Object\":\"StartDate\",\"Page\":\"Flight\"}}"));
                 }
 			};

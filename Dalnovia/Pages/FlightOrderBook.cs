@@ -46,7 +46,7 @@ namespace Dalnovia.Pages
             decimal settleprice = 0;
             int D = 0;
             // D pairs each trip with the price entry at the same position. These sums cover every
-            // trip and are used only while the page is being built.
+            // trip.
             foreach (JToken trip in RequestJson["trips"])
             {
                 JObject item = (JObject)trip;

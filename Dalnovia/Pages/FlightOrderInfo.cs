@@ -21,8 +21,7 @@ namespace Dalnovia.Pages
         public FlightOrderInfo(string RequestString)
         {           
             {
-                // The login check runs before any request, so the channel code read from
-                // preferences below belongs to a checked session.
+                // The login check runs before any request.
                 Common.Login.CheckLogin();
 
                 this.BackgroundColor = Color.FromHex("#F2F2F2");

@@ -19,8 +19,7 @@ namespace Dalnovia.Pages
 	public class HotelNotice : ContentPage
 	{
 		/// <summary>
-		/// Sign-in is checked before any network call or layout, so an unsigned user never triggers
-		/// the notice download below.
+		/// Sign-in is checked before any network call or layout.
 		/// </summary>
 		public HotelNotice ()
 		{

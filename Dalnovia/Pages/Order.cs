@@ -23,7 +23,7 @@ namespace Dalnovia.Pages
         /// </summary>
         public Order()
         {
-            // Called again here because this page can be built outside Main.
+            // Called again here, after Main's own check.
             Common.Login.CheckLogin();
             Title = "订单";
             BackgroundColor = Color.FromHex("#F2F2F2");
