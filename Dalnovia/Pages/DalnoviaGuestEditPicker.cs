@@ -50,7 +50,7 @@ namespace Dalnovia.Pages
             // This parsed response is kept for the life of the page. The save handler reads every
             // field the page does not edit from it, so those stored values are sent back unchanged
             // in the update.
-            JObject Contact = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(ResultJson.ToString());
+            JObject Contact = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(ResultJson);
 
             string Name ="";
             string Mobile = "";

@@ -177,8 +177,8 @@ namespace Dalnovia.Pages
                     HasShadow = false,
                     Content = orderView
                 };
-                // Cards are added to ordersView, not BaseView, so the pagination grid appended later sits
-                // after all cards in the same stack.
+                // Cards are added to ordersView, not BaseView, so the pagination grid appended
+                // later sits after all cards in the same stack.
                 ordersView.Children.Add(cardView);
             }
 

@@ -465,7 +465,7 @@ namespace Dalnovia.Pages
                         // The current filters are rebuilt from the checkboxes, and the cached
                         // JsonData is passed along, so only the filter changes and the date stays
                         // the same.
-                        await Navigation.PushAsync(new TrainDomestic("{\"StartDate\":\"" + StartDate + "\",\"StartCity\":\"" + StartCity + "\",\"EndCity\":\"" + EndCity + "\",\"TrainType\":\"" + trainType + "\",\"TrainTime\":\"" + trainTime + "\"}", JsonData.ToString()));
+                        await Navigation.PushAsync(new TrainDomestic("{\"StartDate\":\"" + StartDate + "\",\"StartCity\":\"" + StartCity + "\",\"EndCity\":\"" + EndCity + "\",\"TrainType\":\"" + trainType + "\",\"TrainTime\":\"" + trainTime + "\"}", JsonData));
                         // The replacement page is pushed first and this page is then removed from
                         // the stack. Back then skips the stale result instead of returning to it.
                         Navigation.RemovePage(this);
